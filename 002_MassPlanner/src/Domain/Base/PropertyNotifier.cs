@@ -1,0 +1,89 @@
+/*
+ * Gives domain objects change notification. RaisePropertyChanged(string) checks by reflection that
+ * a public property with that name exists, then raises PropertyChanged. The parameterless overload
+ * walks the call stack to find the property setter it was called from and raises for that
+ * property. DEBUG is defined for this file, so the Conditional check inside
+ * RaisePropertyChanged(string) is always compiled in, and a wrong name throws ArgumentException.
+ * The event field is not serialized, so subscribers do not travel with a serialized object.
+ */
+#define DEBUG
+using System;
+using System.Diagnostics;
+using System.ComponentModel;
+using System.Reflection;
+using GalaSoft.MvvmLight.Threading;
+
+namespace MassPlanner.Domain.Base
+{
+
+	/// <summary>
+	/// A MVVM implementation of INotifyPropertyChanged.  Just subclass from this class
+	/// and call RaisePropertyChanged(PropNameString).
+	/// </summary>
+	[Serializable]
+	public class PropertyNotifier : INotifyPropertyChanged
+	{
+		/// <summary>
+		/// Raised when a property is changed on this object.
+		/// </summary>
+		[field: NonSerialized]
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>
+		/// Verifies that a public property with the given name exists on this object.
+		/// </summary>
+		/// <param name="propertyName">Name of the property to verify.</param>
+		[Conditional("DEBUG"), DebuggerStepThrough]
+		public void VerifyPropertyName(String propertyName)
+		{
+			Type t = GetType();
+			// GetProperty looks for a public property by exact, case-sensitive name, so a
+			// misspelled or non-public name makes this throw.
+			var info = t.GetProperty(propertyName);
+			if (info == null)
+				throw new ArgumentException("Property not found", propertyName);
+		}
+
+		/// <summary>
+		/// Raises the PropertyChanged event for current property
+		/// </summary>
+		/// <param name="propertyName">Name of the property that changed.</param>
+		protected virtual void RaisePropertyChanged(string propertyName)
+		{
+			// Verify that the property name matches a real, public, instance property on this object.
+			VerifyPropertyName(propertyName);
+
+			if (PropertyChanged != null)
+			{
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+			}
+		}
+
+		/// <summary>
+		/// Raises <see cref="PropertyChanged"/> event
+		/// </summary>
+		public void RaisePropertyChanged()
+		{
+			// Frame 0 is this method, and the scan walks outward to the first special-name method
+			// starting with "set_". If no setter is on the stack, the loop ends and the exception
+			// below is thrown.
+			var stackTrace = new StackTrace();
+			int callStackFrameCount = stackTrace.FrameCount;
+			for (int i = 0; i < callStackFrameCount; i++)
+			{
+				var methodInfo = stackTrace.GetFrame(i).GetMethod() as MethodInfo;
+				if (methodInfo != null && methodInfo.IsSpecialName && methodInfo.Name.StartsWith("set_"))
+				{
+					// Dropping the four-character prefix turns "set_Name" into "Name".
+					RaisePropertyChanged(methodInfo.Name.Substring(4));
+					return;
+				}
+			}
+
+			throw new InvalidOperationException("NotifyPropertyChanged() can only by invoked within a property setter.");
+		}
+
+		public static Random rnd=new Random();
+	}
+
+}
