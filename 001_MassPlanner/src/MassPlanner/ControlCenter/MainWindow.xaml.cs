@@ -45,7 +45,7 @@ namespace MassPlanner.ControlCenter
             ObjectFactory.Initialize(x => x.ForSingletonOf<ILogService>().Use<LogService>());
             var logService = IOCProvider.Instance.Get<ILogService>();
             logService.Configure("ControlCenter");
-            Settings=new Settings();
+            Settings=LoadSettings();
 
             DataContext = this;
 			this.InitializeComponent();
@@ -184,6 +184,7 @@ namespace MassPlanner.ControlCenter
         /// </summary>
         private void RunMassPlannerIfProcessIsNotAlive()
         {
+            if (!Settings.RestartAppInCaseOfError) return;
             if (!MassPlannerProcessIsPresent()) return;
 
             System.Threading.Thread.Sleep(30 * 1000);
@@ -231,6 +232,7 @@ namespace MassPlanner.ControlCenter
 
         private void RunMassPlannerIfProcessIsNotPresent()
 		{
+			if (!Settings.RestartAppInCaseOfError) return;
 			// Each absent check takes about 5 s (3 s here plus the loop's 2 s). From the fifth
 			// call after four misses, the updater runs instead of the application. The count
 			// resets only when a process is seen again.
@@ -359,7 +361,8 @@ namespace MassPlanner.ControlCenter
 
 		private void cbRestart_Checked(object sender, System.Windows.RoutedEventArgs e)
 		{
-
+			Settings.RestartAppInCaseOfError = ((System.Windows.Controls.CheckBox)sender).IsChecked == true;
+			SaveSettings();
 		}
 
 		void UpdateApp(object sender, System.Windows.RoutedEventArgs e)
@@ -378,7 +381,7 @@ namespace MassPlanner.ControlCenter
 	            {
 	                return;
 	            }
-	            var p = new Process {StartInfo = {FileName = "MassPlanner.Updater.exe"}};
+	            var p = new Process {StartInfo = {FileName = "MassPlannerNew.Updater.exe"}};
 	            p.Start();
 	        }
 	    }
