@@ -95,6 +95,10 @@ namespace MassPlanner
 
             tvm.InitialiseLongRunningAsyncTasks();
 
+            // The old Control Center was told to stop above and the heartbeat now runs, so a new
+            // watchdog can start.
+            StartControlCenter();
+
             tvm.StorageFrontsSyncronization();
 
             InitiSystrayIconService(systrayiconService);

@@ -805,7 +805,7 @@ namespace MassPlanner.Domain
             if (!this.AddUniquePosts)
                 return true;
 
-            return this.ActivePosts.Any(x => x.ImageRessources.Any(y => this.ResourcesRegistry.GetImage(y).OriginalName == newImage.OriginalName));
+            return !this.ActivePosts.Any(x => x.ImageRessources.Any(y => this.ResourcesRegistry.GetImage(y).OriginalName == newImage.OriginalName));
             
         }
         

@@ -13,7 +13,6 @@ using System.Linq;
 using Common.DTO;
 using MassPlanner.DTO.Services;
 using MassPlanner.Domain.Base;
-using MassPlanner.Domain.Extensions;
 using MassPlanner.Properties;
 using MassPlanner.Service;
 using ProtoBuf;

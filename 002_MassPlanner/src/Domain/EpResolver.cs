@@ -3,10 +3,8 @@
  * ICampaignSchedulerEp. Each call builds a fresh object, so no state is shared between callers.
  * Any value without a case returns null, so callers must check the result.
  */
-using MassPlanner.Campaign;
 using MassPlanner.Domain.AccountEP;
 using MassPlanner.Domain.AccountEp;
-using MassPlanner.Domain.CampaignEp;
 
 namespace MassPlanner.Domain
 {

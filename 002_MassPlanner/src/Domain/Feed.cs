@@ -12,7 +12,6 @@ namespace MassPlanner.Domain
 {
     using System;
 
-    using MassPlanner.DTO.Enums;
     using MassPlanner.Domain.Base;
     using MassPlanner.Properties;
 

@@ -218,9 +218,9 @@ namespace MassPlanner.Domain
             {
                 if (ImageRessources.Count == 0) return null;
                 // Looks up the registry record for the current image name and loads its thumbnail
-                // by ThumbName with refreshMode on. CurrentImageBig instead loads the bitmap by
-                // the image name itself. Both return null when there are no images.
-                return ResourcesRegistry.GetBitmap(ResourcesRegistry.GetImage(ImageRessources[CurrentImageIndex]).ThumbName, refreshMode: true);
+                // by ThumbName, fresh rather than kept long in the cache. CurrentImageBig instead
+                // loads the bitmap by the image name itself. Both return null when there are no images.
+                return ResourcesRegistry.GetBitmap(ResourcesRegistry.GetImage(ImageRessources[CurrentImageIndex]).ThumbName, longStayInCache: false);
             }
         }
         public System.Windows.Media.Imaging.BitmapImage CurrentImageBig

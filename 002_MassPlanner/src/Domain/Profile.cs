@@ -15,11 +15,9 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Common.DTO;
 using MassPlanner.Domain.Base;
-using MassPlanner.Domain.Flickr.DTO;
 using MassPlanner.DTO.Services;
 using MassPlanner.DTO.Utils;
 using MassPlanner.Service;
-using MassPlanner.Service.AccountServices.Safe;
 using ProtoBuf;
 
 namespace MassPlanner.Domain
@@ -855,14 +853,14 @@ namespace MassPlanner.Domain
         /// passes 300, the last and oldest entry is dropped, so the 301st insert removes one item
         /// and the log stays at 300. It also updates the last-message fields.
         /// </summary>
-        public void AddStatusItem(string text, bool isImportant = false, Account account = null, bool isError=false)
+        public void AddStatusItem(string text, bool isImportant = false, Account accountItem = null, bool isError=false)
         {
             CampaignServices.CheckBeginInvokeOnUI(() =>
             {
                 var item = new StatusItem();
                 item.Text = text;
-                item.Account = account;
-                item.IsGlobal = (account == null);
+                item.Account = accountItem;
+                item.IsGlobal = (accountItem == null);
                 item.Created = CampaignServices.LocalDateTime;
                 item.IsImportant = isImportant;
                 item.IsError = isError;

@@ -303,7 +303,8 @@ namespace MassPlanner.Domain
 
         public Guid Id
         {
-            get { return _id; }
+            // Guid.Empty is replaced on first read, as in DomainBase, so each item has its own id.
+            get { return _id == Guid.Empty ? (_id = Guid.NewGuid()) : _id; }
             set
             {
                 _id = value;

@@ -9,7 +9,6 @@
  */
 using System;
 using System.Linq;
-using MassPlanner.Domain.Entities;
 using System.Threading;
 using MassPlanner.DTO.Services;
 using MassPlanner.DTO.Utils;

@@ -215,7 +215,7 @@ namespace MassPlanner.Service
                     ProxyUrl = userAccount.ProxyUrl,
                     UseSOCKSProxy = userAccount.UseSOCKSProxy,
                     ProxyUsername = userAccount.ProxyUsername,
-                    AccountType = userAccount.Platform,
+                    AccountType = (FacebookPlanner.Client.AccountType)userAccount.Platform,
                     AccountName = userAccount.Name,
                     BrowserCookieFolderName = userAccount.UniqueName
                 };
@@ -239,6 +239,11 @@ namespace MassPlanner.Service
         private void ForceErrorOnRuntime(BrowserProxyEx proxy)
         {
             string accountName = proxy.BrowserCookieFolderName;
+            var runtimes = IOCProvider.Instance.Get<AppRuntimePoolService>().AppRuntimeList;
+            lock (runtimes)
+            {
+                runtimes.FirstOrDefault(x => x.UniqueAccountName == accountName)?.EmbeddedBrowserResetError();
+            }
         }
 
         public BrowserProxyEx GetActiveBrowser(string uniqueAccountName)

@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.Messaging;
 using MassPlanner.DTO;
 using MassPlanner.DTO.Services;
 using MassPlanner.DTO.Utils;
-using MassPlanner.Service.Utils;
 using System.Windows;
 using MassPlanner.DTO.Communication;
 using System.Threading;

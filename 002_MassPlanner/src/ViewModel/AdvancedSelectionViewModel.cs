@@ -8,7 +8,6 @@
  */
 using System;
 using MassPlanner.Domain.Base;
-using MassPlanner.Domain.Enums;
 using MassPlanner.Domain.Interfaces;
 using System.Collections.Generic;
 using GalaSoft.MvvmLight;

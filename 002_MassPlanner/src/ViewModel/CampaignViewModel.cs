@@ -15,10 +15,7 @@ using GalaSoft.MvvmLight.Command;
 using MassPlanner.DTO.Services;
 using MassPlanner.Domain;
 using MassPlanner.Domain.Base;
-using MassPlanner.Helper;
-using MassPlanner.View.Popup;
 using MassPlanner.Properties;
-using MassPlanner.Domain.News;
 using MassPlanner.Service;
 using MassPlanner.Service.PostExtractors;
 using MassPlanner.View.Tools;
@@ -152,7 +149,7 @@ namespace MassPlanner.ViewModel
             // keyword; the results come back through ImagePostExtractionFinalized.
             flickrPostsService.AsyncGetFlickerImages(CurrentCampaign.PostExtractorInfo.FlickrIdList,
                                                      CurrentCampaign.PostExtractorInfo.FlickrNumberOfPosts,
-                                                     keyword, Profile.PostExtractorInfo.FlickrApiKey);
+                                                     keyword, Profile.PostExtractorInfo.FlickrApiKey, null);
         }
 
         /// <summary>

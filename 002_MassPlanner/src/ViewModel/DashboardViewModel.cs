@@ -7,14 +7,7 @@
 using System.Windows.Forms;
 using System.Windows.Input;
 using Domain = MassPlanner.Domain;
-using MassPlanner.View.Campaign.Single;
-using MassPlanner.View.Sequence.Single;
-using MassPlanner.View.Campaign.List;
-using MassPlanner.View.Sequence.List;
 using System.Windows.Controls;
-using MassPlanner.View.Notification;
-using MassPlanner.View.AddonPackages;
-using MassPlanner.View.AddressBook.List;
 
 
 namespace MassPlanner.ViewModel

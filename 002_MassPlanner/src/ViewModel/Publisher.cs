@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MassPlanner.Domain.Entities;
 using MassPlanner.Service;
 using MassPlanner.DTO.Facebook.Interfaces;
 using MassPlanner.DTO.Utils.DesignByContract;

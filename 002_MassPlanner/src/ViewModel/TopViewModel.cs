@@ -18,7 +18,6 @@ using System.Windows.Media;
 using GalaSoft.MvvmLight.Command;
 using MassPlanner.Domain;
 using MassPlanner.Domain.Base;
-using MassPlanner.DTO.Extensions;
 using MassPlanner.DTO.Facebook;
 using MassPlanner.DTO.Services;
 using MassPlanner.DTO.Utils;
@@ -864,7 +863,7 @@ namespace MassPlanner.ViewModel
         /// <summary>
         /// Refuses to delete a destination list that any campaign still uses, and lists those
         /// campaigns by name. Otherwise it asks for confirmation, removes the list from the
-        /// profile, drops each account's wrappers for the list's Id, and resyncs every campaign
+        /// profile, drops each account's wrappers stored under the list's account wrapper Ids, and resyncs every campaign
         /// against the remaining lists.
         /// </summary>
         void DeleteDestList(DestinationList destinationList)
@@ -885,7 +884,7 @@ namespace MassPlanner.ViewModel
 
                 foreach (var account in ModelStorage.Accounts)
                 {
-                    account.DeleteDestinationWrappers(destinationList.Id);
+                    foreach (var wrapper in destinationList.WrappedAccounts) account.DeleteDestinationWrappers(wrapper.Id);
                 }
                 // Runs after the delete so each campaign resyncs against a list copy that no
                 // longer contains the removed list.
@@ -1379,7 +1378,7 @@ namespace MassPlanner.ViewModel
         }
 
         /// <summary>
-        /// The folder path is the account's unique name, relative to the current directory.
+        /// The folder is the account's browser cookie folder, BrowserCookies/<unique name>.
         /// Deletion runs on a background task after a 15-second pause, so the UI is not blocked;
         /// any failure is logged under "DeleteCookiesFolder" and never thrown to the caller.
         /// </summary>
@@ -1392,7 +1391,7 @@ namespace MassPlanner.ViewModel
                     {
                        // Recursive delete removes the folder with all files and subfolders inside
                        // it.
-                       Directory.Delete(uniqueName, true);
+                       Directory.Delete(CampaignServices.GetFullLocalPath("BrowserCookies/" + uniqueName), true);
                     }
                     catch (Exception ex)
                     {
@@ -1680,7 +1679,7 @@ namespace MassPlanner.ViewModel
                 while (true)
                 {
                     Thread.Sleep(120000);
-                    ModelStorage.Save();
+                    ModelStorage.Save(false);
                     ModelStorage.IncrementBackupSaveCounter();
                 }
             });
