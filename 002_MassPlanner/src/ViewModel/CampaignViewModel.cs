@@ -446,12 +446,13 @@ namespace MassPlanner.ViewModel
             }
         }
         /// <summary>
-        /// Removes the id from both the post being edited and the current campaign, so an item that
-        /// is already stored on the campaign also disappears there.
+        /// Removes the id from the post being composed, the posts being edited and the current
+        /// campaign, so an item that is already stored on the campaign also disappears there.
         /// </summary>
         public void RemoveScheduledItem(Guid id)
         {
             EditPost.RemoveScheduledItem(id);
+            foreach (var post in EditPostList) post.RemoveScheduledItem(id);
             CurrentCampaign.RemoveScheduledItem(id);
 
             Runtime.AddStatusInfo(Localizations.StatusInfo_DeletePublishingItem);
