@@ -1,15 +1,14 @@
 /*
  * Selection state of a set of tabs or menu entries. SelectedIndex binds to a TabControl, and
  * IsSelected[i] tells whether entry i is the selected one (for highlighting menu buttons).
- * TabClick takes the index as text, as a CommandParameter gives it. A callback registered for an
- * index runs each time that index is selected.
+ * TabClick takes the index as text. A callback registered for an index runs each time that
+ * index is selected.
  */
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
 
 namespace MassPlanner.View.Tools
 {
@@ -17,7 +16,6 @@ namespace MassPlanner.View.Tools
     {
         private readonly Dictionary<int, Action> selectedIndexCallbacks = new Dictionary<int, Action>();
         private int _selectedIndex = -1;
-        private RelayCommand<string> _tabClickCommand;
 
         public TabsViewModel(int numberOfTabs, int selectedIndex = 0)
         {
@@ -42,11 +40,6 @@ namespace MassPlanner.View.Tools
                 Action callback;
                 if (selectedIndexCallbacks.TryGetValue(_selectedIndex, out callback)) callback();
             }
-        }
-
-        public RelayCommand<string> TabClickCommand
-        {
-            get { return _tabClickCommand ?? (_tabClickCommand = new RelayCommand<string>(TabClick)); }
         }
 
         public void TabClick(string index)
