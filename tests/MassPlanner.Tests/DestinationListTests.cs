@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using GalaSoft.MvvmLight.Threading;
 using MassPlanner.Domain;
 using MassPlanner.Domain.Base;
 using MassPlanner.DTO.Services;
@@ -15,8 +13,7 @@ namespace MassPlanner.Tests
     /// </summary>
     public class DestinationListTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "T1_destinations_" + Guid.NewGuid().ToString("N"));
-        private readonly string previousDirectory = Directory.GetCurrentDirectory();
+        private readonly TempWorkingStorage folder = new TempWorkingStorage();
         private readonly Account facebook = Account.NewAccount("Alice", Platform.Facebook);
         private readonly Account twitter = Account.NewAccount("Bob", Platform.Twitter);
         private readonly DestinationList destList = DestinationList.NewDestList("Food");
@@ -27,9 +24,6 @@ namespace MassPlanner.Tests
         /// </summary>
         public DestinationListTests()
         {
-            DispatcherHelper.Initialize();
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
             var storage = new ModelStorageService { Accounts = new ObservableRangeCollection<Account> { facebook, twitter } };
             IOCProvider.Instance.Register(x => x.For<ModelStorageService>().Use(storage));
             facebook.UpdateGroups(new[] { new Group("Cooks", "g/cooks", 40), new Group("Bakers", "g/bakers", 12) });
@@ -45,8 +39,7 @@ namespace MassPlanner.Tests
 
         public void Dispose()
         {
-            Directory.SetCurrentDirectory(previousDirectory);
-            Directory.Delete(folder, true);
+            folder.Dispose();
         }
 
         private DestinationListAccountWrapper WrapperOf(Account account)

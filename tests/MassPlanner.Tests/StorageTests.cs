@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using GalaSoft.MvvmLight.Threading;
 using MassPlanner.Domain;
 using MassPlanner.DTO.Services;
 using MassPlanner.Service;
@@ -14,22 +13,11 @@ namespace MassPlanner.Tests
     /// </summary>
     public class StorageTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "T1_storage_" + Guid.NewGuid().ToString("N"));
-        private readonly string previousDirectory = Directory.GetCurrentDirectory();
-
-        public StorageTests()
-        {
-            // As Program.InitSystem: collections marshal their change events to the UI thread, and
-            // CampaignData is relative to the working directory (there the program's own folder).
-            DispatcherHelper.Initialize();
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
-        }
+        private readonly TempWorkingStorage folder = new TempWorkingStorage();
 
         public void Dispose()
         {
-            Directory.SetCurrentDirectory(previousDirectory);
-            Directory.Delete(folder, true);
+            folder.Dispose();
         }
 
         private ModelStorageService NewRegisteredStorage()
