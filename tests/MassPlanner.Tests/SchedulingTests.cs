@@ -13,7 +13,7 @@ namespace MassPlanner.Tests
     /// by choosing a fixed-offset time zone through TZ, which Mono reads again after
     /// ClearCachedData; Dispose restores the zone.
     /// </summary>
-    internal sealed class FixedHourClock : IDisposable
+    public sealed class FixedHourClock : IDisposable
     {
         private readonly string oldZone = Environment.GetEnvironmentVariable("TZ");
 
@@ -44,25 +44,32 @@ namespace MassPlanner.Tests
     }
 
     /// <summary>
-    /// Standard campaigns: daily timers, each serving one post a day.
+    /// A strategy at a fixed midday hour, with the campaign's active and history posts.
     /// </summary>
-    public class StandardSchedulerTests : IDisposable
+    public abstract class SchedulerTestsBase<T> : IDisposable where T : new()
     {
-        private readonly FixedHourClock clock = FixedHourClock.AtHour(12);
-        private readonly ObservableRangeCollection<Post> active = new ObservableRangeCollection<Post>();
-        private readonly ObservableRangeCollection<Post> history = new ObservableRangeCollection<Post>();
-        private readonly StandardCampaignSchedulerEp ep;
+        protected readonly FixedHourClock clock = FixedHourClock.AtHour(12);
+        protected readonly ObservableRangeCollection<Post> active = new ObservableRangeCollection<Post>();
+        protected readonly ObservableRangeCollection<Post> history = new ObservableRangeCollection<Post>();
+        protected readonly T ep;
 
-        public StandardSchedulerTests()
+        protected SchedulerTestsBase()
         {
             DispatcherHelper.Initialize();
-            ep = new StandardCampaignSchedulerEp();
+            ep = new T();
         }
 
         public void Dispose()
         {
             clock.Dispose();
         }
+    }
+
+    /// <summary>
+    /// Standard campaigns: daily timers, each serving one post a day.
+    /// </summary>
+    public class StandardSchedulerTests : SchedulerTestsBase<StandardCampaignSchedulerEp>
+    {
 
         private void OnlyTimerAt(int hour)
         {
@@ -146,23 +153,8 @@ namespace MassPlanner.Tests
     /// <summary>
     /// Volume campaigns: the gap between released posts, the daily cap and the daily window.
     /// </summary>
-    public class VolumeSchedulerTests : IDisposable
+    public class VolumeSchedulerTests : SchedulerTestsBase<VolumeCampaignSchedulerEp>
     {
-        private readonly FixedHourClock clock = FixedHourClock.AtHour(12);
-        private readonly ObservableRangeCollection<Post> active = new ObservableRangeCollection<Post>();
-        private readonly ObservableRangeCollection<Post> history = new ObservableRangeCollection<Post>();
-        private readonly VolumeCampaignSchedulerEp ep;
-
-        public VolumeSchedulerTests()
-        {
-            DispatcherHelper.Initialize();
-            ep = new VolumeCampaignSchedulerEp();
-        }
-
-        public void Dispose()
-        {
-            clock.Dispose();
-        }
 
         private Post AddPost(string text)
         {
