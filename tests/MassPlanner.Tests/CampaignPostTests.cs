@@ -101,6 +101,17 @@ namespace MassPlanner.Tests
         }
 
         [Fact]
+        public void IsUniqueTextPost_PassesOverAnImageOnlyPost()
+        {
+            var campaign = new Campaign();
+            campaign.AddPost(NewPost(null));
+            campaign.AddPost(NewPost("Hi "));
+
+            Assert.True(campaign.IsUniqueTextPost("Hello"));
+            Assert.False(campaign.IsUniqueTextPost("Hi"));
+        }
+
+        [Fact]
         public void IsImageUnique_WithUniquePostsOn_AcceptsAnImageNoActivePostHas()
         {
             var campaign = new Campaign { AddUniquePosts = true };

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using GalaSoft.MvvmLight.Threading;
 using MassPlanner.Domain;
@@ -35,6 +37,17 @@ namespace MassPlanner.Tests
 
             Assert.Equal(new[] { "g/a", "g/b" }, profile.Notifications.Select(x => x.SecondaryCode));
             Assert.Equal(1, profile.NoUnreadNotifications);
+        }
+
+        [Fact]
+        public void NewNotification_IsAnnouncedToTheBoundList()
+        {
+            var actions = new List<NotifyCollectionChangedAction>();
+            profile.Notifications.CollectionChanged += (s, e) => actions.Add(e.Action);
+
+            AddReadOnly("g/a");
+
+            Assert.Contains(NotifyCollectionChangedAction.Reset, actions);
         }
 
         [Fact]

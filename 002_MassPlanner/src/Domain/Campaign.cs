@@ -895,7 +895,7 @@ namespace MassPlanner.Domain
         {
             // The comparison is trimmed and case-sensitive, so "Hi " matches "Hi" but "hi" does
             // not. An empty active list always gives true.
-            return this.ActivePosts.All(x => x.Text.Trim() != postText.Trim());
+            return this.ActivePosts.All(x => x.Text == null || x.Text.Trim() != postText.Trim());
         }
 
         public void DeleteActivePosts()

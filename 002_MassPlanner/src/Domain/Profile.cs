@@ -659,7 +659,8 @@ namespace MassPlanner.Domain
         /// <summary>
         /// De-duplicates by the pair Code and SecondaryCode. Every existing match is removed and
         /// the new notification goes to index 0, so two old entries plus one new one leave a single
-        /// entry on top. Collection-changed events are suspended around the removal and insert.
+        /// entry on top. Collection-changed events are suspended around the removal and insert, and
+        /// one reset is sent afterwards.
         /// </summary>
         public void AddReplaceOlderNotification(Notification notification)
         {
@@ -668,6 +669,7 @@ namespace MassPlanner.Domain
             Notifications.RemoveRange(matching);
             Notifications.Insert(0, notification);
             Notifications.ResumeCollectionChangedEvent();
+            Notifications.SendResetNotification();
             RefreshNotifications();
         }
     }

@@ -633,6 +633,7 @@ namespace MassPlanner.ViewModel
             browser.ProxyUrl = Account.ProxyUrl;
             browser.ProxyUsername = Account.ProxyUsername;
             browser.ProxyPwd = Account.ProxyPwd;
+            browser.UseSOCKSProxy = Account.UseSOCKSProxy;
             // The external browser is stopped before the restart so the cookie deletion applies to
             // a fresh start.
             browser.KillExternalBrowser();
@@ -658,6 +659,7 @@ namespace MassPlanner.ViewModel
             browser.ProxyUrl = Account.ProxyUrl;
             browser.ProxyUsername = Account.ProxyUsername;
             browser.ProxyPwd = Account.ProxyPwd;
+            browser.UseSOCKSProxy = Account.UseSOCKSProxy;
             browser.KillExternalBrowser();
             browser.DeleteCookies = true;
             browser.FinalizedCallback = () => { Account.SetWaitForInitStatus(); };

@@ -263,6 +263,8 @@ namespace MassPlanner.ViewModel
         public void DisplayEditSchedulingItemPopup()
         {
             CampaignEditSchedulingItemSettings cas = new CampaignEditSchedulingItemSettings(TopViewModel, this);
+            // The posts popup may still be open beneath this one: it gets its place back afterwards.
+            PopupContainer previousPopupWindow = popupWindow;
             popupWindow = new PopupContainer(cas);
             popupWindow.Width = 800;
             popupWindow.Height = 250;
@@ -272,6 +274,7 @@ namespace MassPlanner.ViewModel
             MainWindow.Instance.AttachLoadingAdorner();
             popupWindow.ShowDialog();
             MainWindow.Instance.RemoveAdorner();
+            popupWindow = previousPopupWindow;
         }
 
         /// <summary>
