@@ -163,6 +163,15 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add account:.
+        /// </summary>
+        public static string Account_AddAccountLabel {
+            get {
+                return ResourceManager.GetString("Account_AddAccountLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Delete this account?.
         /// </summary>
         public static string Account_ConfirmAccountDelete {
@@ -181,11 +190,200 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Edit the account.
+        /// </summary>
+        public static string Account_EditTheAccount {
+            get {
+                return ResourceManager.GetString("Account_EditTheAccount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Email / user:.
+        /// </summary>
+        public static string Account_EmailUserLabel {
+            get {
+                return ResourceManager.GetString("Account_EmailUserLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Link.
+        /// </summary>
+        public static string Account_Link {
+            get {
+                return ResourceManager.GetString("Account_Link", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log in manually in the browser.
+        /// </summary>
+        public static string Account_LogInManuallyInTheBrowser {
+            get {
+                return ResourceManager.GetString("Account_LogInManuallyInTheBrowser", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Members.
+        /// </summary>
+        public static string Account_Members {
+            get {
+                return ResourceManager.GetString("Account_Members", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} account {1}.
         /// </summary>
         public static string Account_Name {
             get {
                 return ResourceManager.GetString("Account_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open.
+        /// </summary>
+        public static string Account_Open {
+            get {
+                return ResourceManager.GetString("Account_Open", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open in browser.
+        /// </summary>
+        public static string Account_OpenInBrowser {
+            get {
+                return ResourceManager.GetString("Account_OpenInBrowser", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Platform:.
+        /// </summary>
+        public static string Account_PlatformLabel {
+            get {
+                return ResourceManager.GetString("Account_PlatformLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Proxy (host:port):.
+        /// </summary>
+        public static string Account_ProxyHostPortLabel {
+            get {
+                return ResourceManager.GetString("Account_ProxyHostPortLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Proxy password:.
+        /// </summary>
+        public static string Account_ProxyPasswordLabel {
+            get {
+                return ResourceManager.GetString("Account_ProxyPasswordLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Proxy user:.
+        /// </summary>
+        public static string Account_ProxyUserLabel {
+            get {
+                return ResourceManager.GetString("Account_ProxyUserLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset proxy.
+        /// </summary>
+        public static string Account_ResetProxy {
+            get {
+                return ResourceManager.GetString("Account_ResetProxy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SOCKS proxy.
+        /// </summary>
+        public static string Account_SOCKSProxy {
+            get {
+                return ResourceManager.GetString("Account_SOCKSProxy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sync.
+        /// </summary>
+        public static string Account_Sync {
+            get {
+                return ResourceManager.GetString("Account_Sync", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sync groups and pages.
+        /// </summary>
+        public static string Account_SyncGroupsAndPages {
+            get {
+                return ResourceManager.GetString("Account_SyncGroupsAndPages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Verify.
+        /// </summary>
+        public static string Account_Verify {
+            get {
+                return ResourceManager.GetString("Account_Verify", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Visit site.
+        /// </summary>
+        public static string Account_VisitSite {
+            get {
+                return ResourceManager.GetString("Account_VisitSite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reverse selection.
+        /// </summary>
+        public static string AdvancedSelection_ReverseSelection {
+            get {
+                return ResourceManager.GetString("AdvancedSelection_ReverseSelection", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Search:.
+        /// </summary>
+        public static string AdvancedSelection_SearchLabel {
+            get {
+                return ResourceManager.GetString("AdvancedSelection_SearchLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select all.
+        /// </summary>
+        public static string AdvancedSelection_SelectAll {
+            get {
+                return ResourceManager.GetString("AdvancedSelection_SelectAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select none.
+        /// </summary>
+        public static string AdvancedSelection_SelectNone {
+            get {
+                return ResourceManager.GetString("AdvancedSelection_SelectNone", resourceCulture);
             }
         }
         
@@ -298,6 +496,69 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to 50 blank posts.
+        /// </summary>
+        public static string Campaign_50BlankPosts {
+            get {
+                return ResourceManager.GetString("Campaign_50BlankPosts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add.
+        /// </summary>
+        public static string Campaign_Add {
+            get {
+                return ResourceManager.GetString("Campaign_Add", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add a signature.
+        /// </summary>
+        public static string Campaign_AddASignature {
+            get {
+                return ResourceManager.GetString("Campaign_AddASignature", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add again.
+        /// </summary>
+        public static string Campaign_AddAgain {
+            get {
+                return ResourceManager.GetString("Campaign_AddAgain", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add images....
+        /// </summary>
+        public static string Campaign_AddImages {
+            get {
+                return ResourceManager.GetString("Campaign_AddImages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add many posts at once.
+        /// </summary>
+        public static string Campaign_AddManyPostsAtOnce {
+            get {
+                return ResourceManager.GetString("Campaign_AddManyPostsAtOnce", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add only unique images.
+        /// </summary>
+        public static string Campaign_AddOnlyUniqueImages {
+            get {
+                return ResourceManager.GetString("Campaign_AddOnlyUniqueImages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Add photo.
         /// </summary>
         public static string Campaign_AddPhotoPopup_Title {
@@ -334,6 +595,114 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add scheduling item.
+        /// </summary>
+        public static string Campaign_AddSchedulingItem {
+            get {
+                return ResourceManager.GetString("Campaign_AddSchedulingItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add a source URL to posts that have none (one URL per line, picked at random).
+        /// </summary>
+        public static string Campaign_AddSourceUrlToPosts {
+            get {
+                return ResourceManager.GetString("Campaign_AddSourceUrlToPosts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Advanced settings....
+        /// </summary>
+        public static string Campaign_AdvancedSettings {
+            get {
+                return ResourceManager.GetString("Campaign_AdvancedSettings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  and .
+        /// </summary>
+        public static string Campaign_And {
+            get {
+                return ResourceManager.GetString("Campaign_And", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Categories to avoid:.
+        /// </summary>
+        public static string Campaign_CategoriesToAvoidLabel {
+            get {
+                return ResourceManager.GetString("Campaign_CategoriesToAvoidLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Categories to use:.
+        /// </summary>
+        public static string Campaign_CategoriesToUseLabel {
+            get {
+                return ResourceManager.GetString("Campaign_CategoriesToUseLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Change the publishing times randomly every day.
+        /// </summary>
+        public static string Campaign_ChangeTimesRandomly {
+            get {
+                return ResourceManager.GetString("Campaign_ChangeTimesRandomly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check spin syntax.
+        /// </summary>
+        public static string Campaign_CheckSpinSyntax {
+            get {
+                return ResourceManager.GetString("Campaign_CheckSpinSyntax", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose a Google+ category.
+        /// </summary>
+        public static string Campaign_ChooseAGooglePlusCategory {
+            get {
+                return ResourceManager.GetString("Campaign_ChooseAGooglePlusCategory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose the type of the new campaign:.
+        /// </summary>
+        public static string Campaign_ChooseTypeLabel {
+            get {
+                return ResourceManager.GetString("Campaign_ChooseTypeLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Click a destination list to select or deselect it..
+        /// </summary>
+        public static string Campaign_ClickDestinationListInfo {
+            get {
+                return ResourceManager.GetString("Campaign_ClickDestinationListInfo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close.
+        /// </summary>
+        public static string Campaign_Close {
+            get {
+                return ResourceManager.GetString("Campaign_Close", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Delete this campaign?.
         /// </summary>
         public static string Campaign_ConfirmDelete {
@@ -361,6 +730,78 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Copy link.
+        /// </summary>
+        public static string Campaign_CopyLink {
+            get {
+                return ResourceManager.GetString("Campaign_CopyLink", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy source URL to all.
+        /// </summary>
+        public static string Campaign_CopySourceURLToAll {
+            get {
+                return ResourceManager.GetString("Campaign_CopySourceURLToAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy text to all.
+        /// </summary>
+        public static string Campaign_CopyTextToAll {
+            get {
+                return ResourceManager.GetString("Campaign_CopyTextToAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to days.
+        /// </summary>
+        public static string Campaign_Days {
+            get {
+                return ResourceManager.GetString("Campaign_Days", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to days, at the start time.
+        /// </summary>
+        public static string Campaign_DaysAtTheStartTime {
+            get {
+                return ResourceManager.GetString("Campaign_DaysAtTheStartTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete all posts.
+        /// </summary>
+        public static string Campaign_DeleteAllPosts {
+            get {
+                return ResourceManager.GetString("Campaign_DeleteAllPosts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete this image.
+        /// </summary>
+        public static string Campaign_DeleteThisImage {
+            get {
+                return ResourceManager.GetString("Campaign_DeleteThisImage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Destination.
+        /// </summary>
+        public static string Campaign_Destination {
+            get {
+                return ResourceManager.GetString("Campaign_Destination", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} walls, {1} pages, {2} groups on {3} accounts.
         /// </summary>
         public static string Campaign_DestinationsDetailedText {
@@ -370,11 +811,92 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to    Destinations done: .
+        /// </summary>
+        public static string Campaign_DestinationsDoneLabel {
+            get {
+                return ResourceManager.GetString("Campaign_DestinationsDoneLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Otherwise, destinations per post:.
+        /// </summary>
+        public static string Campaign_DestinationsPerPostLabel {
+            get {
+                return ResourceManager.GetString("Campaign_DestinationsPerPostLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Done.
+        /// </summary>
+        public static string Campaign_Done {
+            get {
+                return ResourceManager.GetString("Campaign_Done", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drop image files here, or click to choose them on your computer.
+        /// </summary>
+        public static string Campaign_DropImageFiles {
+            get {
+                return ResourceManager.GetString("Campaign_DropImageFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Edit post.
         /// </summary>
         public static string Campaign_EditPostPopup_Title {
             get {
                 return ResourceManager.GetString("Campaign_EditPostPopup_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit the campaign.
+        /// </summary>
+        public static string Campaign_EditTheCampaign {
+            get {
+                return ResourceManager.GetString("Campaign_EditTheCampaign", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        public static string Campaign_Error {
+            get {
+                return ResourceManager.GetString("Campaign_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add a feed.
+        /// </summary>
+        public static string Campaign_Feed_AddAFeed {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_AddAFeed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add feed.
+        /// </summary>
+        public static string Campaign_Feed_AddFeed {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_AddFeed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add the link to the text.
+        /// </summary>
+        public static string Campaign_Feed_AddTheLinkToTheText {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_AddTheLinkToTheText", resourceCulture);
             }
         }
         
@@ -397,6 +919,33 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Errors.
+        /// </summary>
+        public static string Campaign_Feed_Errors {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_Errors", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Feed.
+        /// </summary>
+        public static string Campaign_Feed_Feed {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_Feed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Feed URL:.
+        /// </summary>
+        public static string Campaign_Feed_FeedURLLabel {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_FeedURLLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Last error: .
         /// </summary>
         public static string Campaign_Feed_InfoLastError {
@@ -415,11 +964,83 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Last error.
+        /// </summary>
+        public static string Campaign_Feed_LastError {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_LastError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set the item's link as source URL.
+        /// </summary>
+        public static string Campaign_Feed_LinkAsSourceUrl {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_LinkAsSourceUrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No errors.
         /// </summary>
         public static string Campaign_Feed_NoError {
             get {
                 return ResourceManager.GetString("Campaign_Feed_NoError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Post the image.
+        /// </summary>
+        public static string Campaign_Feed_PostTheImage {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_PostTheImage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Post the text.
+        /// </summary>
+        public static string Campaign_Feed_PostTheText {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_PostTheText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update now.
+        /// </summary>
+        public static string Campaign_Feed_UpdateNow {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_UpdateNow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use the title.
+        /// </summary>
+        public static string Campaign_Feed_UseTheTitle {
+            get {
+                return ResourceManager.GetString("Campaign_Feed_UseTheTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Finished.
+        /// </summary>
+        public static string Campaign_Finished {
+            get {
+                return ResourceManager.GetString("Campaign_Finished", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Flickr search.
+        /// </summary>
+        public static string Campaign_FlickrSearch {
+            get {
+                return ResourceManager.GetString("Campaign_FlickrSearch", resourceCulture);
             }
         }
         
@@ -442,6 +1063,33 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Fri.
+        /// </summary>
+        public static string Campaign_Fri {
+            get {
+                return ResourceManager.GetString("Campaign_Fri", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Get images from the URLs.
+        /// </summary>
+        public static string Campaign_GetImagesFromTheURLs {
+            get {
+                return ResourceManager.GetString("Campaign_GetImagesFromTheURLs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to History.
+        /// </summary>
+        public static string Campaign_History {
+            get {
+                return ResourceManager.GetString("Campaign_History", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} of {1} destinations.
         /// </summary>
         public static string Campaign_HistoryDestinations {
@@ -451,11 +1099,200 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Image.
+        /// </summary>
+        public static string Campaign_Image {
+            get {
+                return ResourceManager.GetString("Campaign_Image", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Image posts from files....
+        /// </summary>
+        public static string Campaign_ImagePostsFromFiles {
+            get {
+                return ResourceManager.GetString("Campaign_ImagePostsFromFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Image or web page URLs, one per line:.
+        /// </summary>
+        public static string Campaign_ImageUrlsLabel {
+            get {
+                return ResourceManager.GetString("Campaign_ImageUrlsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  repeat every.
+        /// </summary>
+        public static string Campaign_ItemRepeatEvery {
+            get {
+                return ResourceManager.GetString("Campaign_ItemRepeatEvery", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  repeat on week days.
+        /// </summary>
+        public static string Campaign_ItemRepeatOnWeekDays {
+            get {
+                return ResourceManager.GetString("Campaign_ItemRepeatOnWeekDays", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keyword:.
+        /// </summary>
+        public static string Campaign_KeywordLabel {
+            get {
+                return ResourceManager.GetString("Campaign_KeywordLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Notify me when the queue falls to this many posts (0 = never):.
+        /// </summary>
+        public static string Campaign_LowPostNotificationLabel {
+            get {
+                return ResourceManager.GetString("Campaign_LowPostNotificationLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Maximum posts per day:.
+        /// </summary>
+        public static string Campaign_MaximumPostsPerDayLabel {
+            get {
+                return ResourceManager.GetString("Campaign_MaximumPostsPerDayLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Minutes between posts:.
+        /// </summary>
+        public static string Campaign_MinutesBetweenPostsLabel {
+            get {
+                return ResourceManager.GetString("Campaign_MinutesBetweenPostsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Mon.
+        /// </summary>
+        public static string Campaign_Mon {
+            get {
+                return ResourceManager.GetString("Campaign_Mon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Campaign {0}.
         /// </summary>
         public static string Campaign_Name {
             get {
                 return ResourceManager.GetString("Campaign_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New post.
+        /// </summary>
+        public static string Campaign_NewPost {
+            get {
+                return ResourceManager.GetString("Campaign_NewPost", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Next image.
+        /// </summary>
+        public static string Campaign_NextImage {
+            get {
+                return ResourceManager.GetString("Campaign_NextImage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Number of posts:.
+        /// </summary>
+        public static string Campaign_NumberOfPostsLabel {
+            get {
+                return ResourceManager.GetString("Campaign_NumberOfPostsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        public static string Campaign_OK {
+            get {
+                return ResourceManager.GetString("Campaign_OK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to On this percentage of the posts:.
+        /// </summary>
+        public static string Campaign_OnThisPercentageOfThePostsLabel {
+            get {
+                return ResourceManager.GetString("Campaign_OnThisPercentageOfThePostsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open in account.
+        /// </summary>
+        public static string Campaign_OpenInAccount {
+            get {
+                return ResourceManager.GetString("Campaign_OpenInAccount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open link.
+        /// </summary>
+        public static string Campaign_OpenLink {
+            get {
+                return ResourceManager.GetString("Campaign_OpenLink", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Otherwise use the first category.
+        /// </summary>
+        public static string Campaign_OtherwiseUseTheFirstCategory {
+            get {
+                return ResourceManager.GetString("Campaign_OtherwiseUseTheFirstCategory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Overview.
+        /// </summary>
+        public static string Campaign_Overview {
+            get {
+                return ResourceManager.GetString("Campaign_Overview", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to    Pinterest characters left: .
+        /// </summary>
+        public static string Campaign_PinterestCharactersLeftLabel {
+            get {
+                return ResourceManager.GetString("Campaign_PinterestCharactersLeftLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Pinterest search.
+        /// </summary>
+        public static string Campaign_PinterestSearch {
+            get {
+                return ResourceManager.GetString("Campaign_PinterestSearch", resourceCulture);
             }
         }
         
@@ -505,6 +1342,258 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Post now.
+        /// </summary>
+        public static string Campaign_PostNow {
+            get {
+                return ResourceManager.GetString("Campaign_PostNow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Post queue.
+        /// </summary>
+        public static string Campaign_PostQueue {
+            get {
+                return ResourceManager.GetString("Campaign_PostQueue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Posts per day:.
+        /// </summary>
+        public static string Campaign_PostsPerDayLabel {
+            get {
+                return ResourceManager.GetString("Campaign_PostsPerDayLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Posts scheduled today: .
+        /// </summary>
+        public static string Campaign_PostsScheduledTodayLabel {
+            get {
+                return ResourceManager.GetString("Campaign_PostsScheduledTodayLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Previous image.
+        /// </summary>
+        public static string Campaign_PreviousImage {
+            get {
+                return ResourceManager.GetString("Campaign_PreviousImage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Publish between:.
+        /// </summary>
+        public static string Campaign_PublishBetweenLabel {
+            get {
+                return ResourceManager.GetString("Campaign_PublishBetweenLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Publish each post on all destinations.
+        /// </summary>
+        public static string Campaign_PublishOnAllDestinations {
+            get {
+                return ResourceManager.GetString("Campaign_PublishOnAllDestinations", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Publish the next post now.
+        /// </summary>
+        public static string Campaign_PublishTheNextPostNow {
+            get {
+                return ResourceManager.GetString("Campaign_PublishTheNextPostNow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Published.
+        /// </summary>
+        public static string Campaign_Published {
+            get {
+                return ResourceManager.GetString("Campaign_Published", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to    Publishing: .
+        /// </summary>
+        public static string Campaign_PublishingLabel {
+            get {
+                return ResourceManager.GetString("Campaign_PublishingLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to RSS feeds.
+        /// </summary>
+        public static string Campaign_RSSFeeds {
+            get {
+                return ResourceManager.GetString("Campaign_RSSFeeds", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove.
+        /// </summary>
+        public static string Campaign_Remove {
+            get {
+                return ResourceManager.GetString("Campaign_Remove", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Repeat every.
+        /// </summary>
+        public static string Campaign_RepeatEvery {
+            get {
+                return ResourceManager.GetString("Campaign_RepeatEvery", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Repeat on these week days, at the start time:.
+        /// </summary>
+        public static string Campaign_RepeatOnWeekDaysLabel {
+            get {
+                return ResourceManager.GetString("Campaign_RepeatOnWeekDaysLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Retry.
+        /// </summary>
+        public static string Campaign_Retry {
+            get {
+                return ResourceManager.GetString("Campaign_Retry", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sat.
+        /// </summary>
+        public static string Campaign_Sat {
+            get {
+                return ResourceManager.GetString("Campaign_Sat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save.
+        /// </summary>
+        public static string Campaign_Save {
+            get {
+                return ResourceManager.GetString("Campaign_Save", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scheduled campaign.
+        /// </summary>
+        public static string Campaign_ScheduledCampaign {
+            get {
+                return ResourceManager.GetString("Campaign_ScheduledCampaign", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Each post is published on its own scheduling items: add them to a post under What to publish, or click a post's item in the queue to change it..
+        /// </summary>
+        public static string Campaign_ScheduledCampaignInfo {
+            get {
+                return ResourceManager.GetString("Campaign_ScheduledCampaignInfo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scheduled: .
+        /// </summary>
+        public static string Campaign_ScheduledLabel {
+            get {
+                return ResourceManager.GetString("Campaign_ScheduledLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scheduling (click an item to edit it):.
+        /// </summary>
+        public static string Campaign_SchedulingItemsLabel {
+            get {
+                return ResourceManager.GetString("Campaign_SchedulingItemsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Search Flickr.
+        /// </summary>
+        public static string Campaign_SearchFlickr {
+            get {
+                return ResourceManager.GetString("Campaign_SearchFlickr", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Search Pinterest.
+        /// </summary>
+        public static string Campaign_SearchPinterest {
+            get {
+                return ResourceManager.GetString("Campaign_SearchPinterest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Seconds between destinations (min / max):.
+        /// </summary>
+        public static string Campaign_SecondsBetweenDestinationsLabel {
+            get {
+                return ResourceManager.GetString("Campaign_SecondsBetweenDestinationsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shorten the URLs in the post text.
+        /// </summary>
+        public static string Campaign_ShortenUrls {
+            get {
+                return ResourceManager.GetString("Campaign_ShortenUrls", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show / hide today's publishing times.
+        /// </summary>
+        public static string Campaign_ShowHideTodaysTimes {
+            get {
+                return ResourceManager.GetString("Campaign_ShowHideTodaysTimes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shuffle posts.
+        /// </summary>
+        public static string Campaign_ShufflePosts {
+            get {
+                return ResourceManager.GetString("Campaign_ShufflePosts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Source URL:.
+        /// </summary>
+        public static string Campaign_SourceURLLabel {
+            get {
+                return ResourceManager.GetString("Campaign_SourceURLLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The spin syntax is valid. Example:  {0}.
         /// </summary>
         public static string Campaign_Spin1 {
@@ -519,6 +1608,195 @@ namespace MassPlanner.Properties {
         public static string Campaign_Spin2 {
             get {
                 return ResourceManager.GetString("Campaign_Spin2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Standard campaign.
+        /// </summary>
+        public static string Campaign_StandardCampaign {
+            get {
+                return ResourceManager.GetString("Campaign_StandardCampaign", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start (yyyy-MM-dd HH:mm):.
+        /// </summary>
+        public static string Campaign_StartDateLabel {
+            get {
+                return ResourceManager.GetString("Campaign_StartDateLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start / stop.
+        /// </summary>
+        public static string Campaign_StartStop {
+            get {
+                return ResourceManager.GetString("Campaign_StartStop", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Started.
+        /// </summary>
+        public static string Campaign_Started {
+            get {
+                return ResourceManager.GetString("Campaign_Started", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Started:.
+        /// </summary>
+        public static string Campaign_StartedLabel {
+            get {
+                return ResourceManager.GetString("Campaign_StartedLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Status:.
+        /// </summary>
+        public static string Campaign_StatusLabel {
+            get {
+                return ResourceManager.GetString("Campaign_StatusLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stop.
+        /// </summary>
+        public static string Campaign_Stop {
+            get {
+                return ResourceManager.GetString("Campaign_Stop", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Succeeded.
+        /// </summary>
+        public static string Campaign_Succeeded {
+            get {
+                return ResourceManager.GetString("Campaign_Succeeded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to    Succeeded: .
+        /// </summary>
+        public static string Campaign_SucceededLabel {
+            get {
+                return ResourceManager.GetString("Campaign_SucceededLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sun.
+        /// </summary>
+        public static string Campaign_Sun {
+            get {
+                return ResourceManager.GetString("Campaign_Sun", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Take the source URL.
+        /// </summary>
+        public static string Campaign_TakeTheSourceURL {
+            get {
+                return ResourceManager.GetString("Campaign_TakeTheSourceURL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Take the text.
+        /// </summary>
+        public static string Campaign_TakeTheText {
+            get {
+                return ResourceManager.GetString("Campaign_TakeTheText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Text.
+        /// </summary>
+        public static string Campaign_Text {
+            get {
+                return ResourceManager.GetString("Campaign_Text", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Text posts from a file....
+        /// </summary>
+        public static string Campaign_TextPostsFromAFile {
+            get {
+                return ResourceManager.GetString("Campaign_TextPostsFromAFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Text sent.
+        /// </summary>
+        public static string Campaign_TextSent {
+            get {
+                return ResourceManager.GetString("Campaign_TextSent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Text (spin syntax {option 1|option 2} allowed):.
+        /// </summary>
+        public static string Campaign_TextSpinSyntaxLabel {
+            get {
+                return ResourceManager.GetString("Campaign_TextSpinSyntaxLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Thu.
+        /// </summary>
+        public static string Campaign_Thu {
+            get {
+                return ResourceManager.GetString("Campaign_Thu", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tue.
+        /// </summary>
+        public static string Campaign_Tue {
+            get {
+                return ResourceManager.GetString("Campaign_Tue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Twitter characters left: .
+        /// </summary>
+        public static string Campaign_TwitterCharactersLeftLabel {
+            get {
+                return ResourceManager.GetString("Campaign_TwitterCharactersLeftLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Type.
+        /// </summary>
+        public static string Campaign_Type {
+            get {
+                return ResourceManager.GetString("Campaign_Type", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Type:.
+        /// </summary>
+        public static string Campaign_TypeLabel {
+            get {
+                return ResourceManager.GetString("Campaign_TypeLabel", resourceCulture);
             }
         }
         
@@ -550,11 +1828,173 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Upload from computer....
+        /// </summary>
+        public static string Campaign_UploadFromComputer {
+            get {
+                return ResourceManager.GetString("Campaign_UploadFromComputer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use the file name as post text.
+        /// </summary>
+        public static string Campaign_UseFileNameAsText {
+            get {
+                return ResourceManager.GetString("Campaign_UseFileNameAsText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Volume campaign.
+        /// </summary>
+        public static string Campaign_VolumeCampaign {
+            get {
+                return ResourceManager.GetString("Campaign_VolumeCampaign", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Wed.
+        /// </summary>
+        public static string Campaign_Wed {
+            get {
+                return ResourceManager.GetString("Campaign_Wed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Image {0} of {1}.
         /// </summary>
         public static string Campaign_WhatPostCurrentImage {
             get {
                 return ResourceManager.GetString("Campaign_WhatPostCurrentImage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to What to publish.
+        /// </summary>
+        public static string Campaign_WhatToPublish {
+            get {
+                return ResourceManager.GetString("Campaign_WhatToPublish", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to When to publish.
+        /// </summary>
+        public static string Campaign_WhenToPublish {
+            get {
+                return ResourceManager.GetString("Campaign_WhenToPublish", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Where to publish.
+        /// </summary>
+        public static string Campaign_WhereToPublish {
+            get {
+                return ResourceManager.GetString("Campaign_WhereToPublish", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Change log.
+        /// </summary>
+        public static string Dashboard_ChangeLog {
+            get {
+                return ResourceManager.GetString("Dashboard_ChangeLog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Collapse.
+        /// </summary>
+        public static string Dashboard_Collapse {
+            get {
+                return ResourceManager.GetString("Dashboard_Collapse", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete all.
+        /// </summary>
+        public static string Dashboard_DeleteAll {
+            get {
+                return ResourceManager.GetString("Dashboard_DeleteAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Expand.
+        /// </summary>
+        public static string Dashboard_Expand {
+            get {
+                return ResourceManager.GetString("Dashboard_Expand", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Mark all as read.
+        /// </summary>
+        public static string Dashboard_MarkAllAsRead {
+            get {
+                return ResourceManager.GetString("Dashboard_MarkAllAsRead", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Message.
+        /// </summary>
+        public static string Dashboard_Message {
+            get {
+                return ResourceManager.GetString("Dashboard_Message", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Notifications.
+        /// </summary>
+        public static string Dashboard_Notifications {
+            get {
+                return ResourceManager.GetString("Dashboard_Notifications", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics.
+        /// </summary>
+        public static string Dashboard_Statistics {
+            get {
+                return ResourceManager.GetString("Dashboard_Statistics", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Status log.
+        /// </summary>
+        public static string Dashboard_StatusLog {
+            get {
+                return ResourceManager.GetString("Dashboard_StatusLog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time.
+        /// </summary>
+        public static string Dashboard_Time {
+            get {
+                return ResourceManager.GetString("Dashboard_Time", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add destination list.
+        /// </summary>
+        public static string DestList_AddDestinationList {
+            get {
+                return ResourceManager.GetString("DestList_AddDestinationList", resourceCulture);
             }
         }
         
@@ -577,6 +2017,15 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Groups.
+        /// </summary>
+        public static string DestList_Groups {
+            get {
+                return ResourceManager.GetString("DestList_Groups", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Destination list {0}.
         /// </summary>
         public static string DestList_Name {
@@ -586,11 +2035,38 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Pages.
+        /// </summary>
+        public static string DestList_Pages {
+            get {
+                return ResourceManager.GetString("DestList_Pages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select....
+        /// </summary>
+        public static string DestList_Select {
+            get {
+                return ResourceManager.GetString("DestList_Select", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} social profiles.
         /// </summary>
         public static string DestList_SocialProfileText {
             get {
                 return ResourceManager.GetString("DestList_SocialProfileText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Social profiles.
+        /// </summary>
+        public static string DestList_SocialProfiles {
+            get {
+                return ResourceManager.GetString("DestList_SocialProfiles", resourceCulture);
             }
         }
         
@@ -631,6 +2107,33 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Use.
+        /// </summary>
+        public static string DestList_Use {
+            get {
+                return ResourceManager.GetString("DestList_Use", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Wall.
+        /// </summary>
+        public static string DestList_Wall {
+            get {
+                return ResourceManager.GetString("DestList_Wall", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Walls.
+        /// </summary>
+        public static string DestList_Walls {
+            get {
+                return ResourceManager.GetString("DestList_Walls", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Cannot contact the server. Check your internet connection and try again..
         /// </summary>
         public static string Error_CannotContactServer {
@@ -658,11 +2161,65 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Extra modules raise the number of accounts allowed per platform. They are bought on your account page..
+        /// </summary>
+        public static string ExtraModule_Info {
+            get {
+                return ResourceManager.GetString("ExtraModule_Info", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open my account page.
+        /// </summary>
+        public static string ExtraModule_OpenMyAccountPage {
+            get {
+                return ResourceManager.GetString("ExtraModule_OpenMyAccountPage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Account.
+        /// </summary>
+        public static string General_Account {
+            get {
+                return ResourceManager.GetString("General_Account", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actions.
+        /// </summary>
+        public static string General_Actions {
+            get {
+                return ResourceManager.GetString("General_Actions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to the campaign list.
         /// </summary>
         public static string General_CampaignList {
             get {
                 return ResourceManager.GetString("General_CampaignList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string General_Cancel {
+            get {
+                return ResourceManager.GetString("General_Cancel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete.
+        /// </summary>
+        public static string General_Delete {
+            get {
+                return ResourceManager.GetString("General_Delete", resourceCulture);
             }
         }
         
@@ -676,11 +2233,56 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Destinations.
+        /// </summary>
+        public static string General_Destinations {
+            get {
+                return ResourceManager.GetString("General_Destinations", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Details.
+        /// </summary>
+        public static string General_Details {
+            get {
+                return ResourceManager.GetString("General_Details", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Disabled.
         /// </summary>
         public static string General_Disabled {
             get {
                 return ResourceManager.GetString("General_Disabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit.
+        /// </summary>
+        public static string General_Edit {
+            get {
+                return ResourceManager.GetString("General_Edit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Email.
+        /// </summary>
+        public static string General_Email {
+            get {
+                return ResourceManager.GetString("General_Email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Email:.
+        /// </summary>
+        public static string General_EmailLabel {
+            get {
+                return ResourceManager.GetString("General_EmailLabel", resourceCulture);
             }
         }
         
@@ -694,11 +2296,47 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Flickr API key:.
+        /// </summary>
+        public static string General_FlickrAPIKeyLabel {
+            get {
+                return ResourceManager.GetString("General_FlickrAPIKeyLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to groups.
         /// </summary>
         public static string General_Group {
             get {
                 return ResourceManager.GetString("General_Group", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log out.
+        /// </summary>
+        public static string General_LogOut {
+            get {
+                return ResourceManager.GetString("General_LogOut", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        public static string General_Name {
+            get {
+                return ResourceManager.GetString("General_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name:.
+        /// </summary>
+        public static string General_NameLabel {
+            get {
+                return ResourceManager.GetString("General_NameLabel", resourceCulture);
             }
         }
         
@@ -712,11 +2350,47 @@ namespace MassPlanner.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Password:.
+        /// </summary>
+        public static string General_PasswordLabel {
+            get {
+                return ResourceManager.GetString("General_PasswordLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Platform.
+        /// </summary>
+        public static string General_Platform {
+            get {
+                return ResourceManager.GetString("General_Platform", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Posts.
+        /// </summary>
+        public static string General_Posts {
+            get {
+                return ResourceManager.GetString("General_Posts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Return to {0}.
         /// </summary>
         public static string General_ReturnTo {
             get {
                 return ResourceManager.GetString("General_ReturnTo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Status.
+        /// </summary>
+        public static string General_Status {
+            get {
+                return ResourceManager.GetString("General_Status", resourceCulture);
             }
         }
         
@@ -807,6 +2481,123 @@ namespace MassPlanner.Properties {
         public static string Login_ServerDisconnect {
             get {
                 return ResourceManager.GetString("Login_ServerDisconnect", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close to tray.
+        /// </summary>
+        public static string Main_CloseToTray {
+            get {
+                return ResourceManager.GetString("Main_CloseToTray", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log in.
+        /// </summary>
+        public static string Main_LogIn {
+            get {
+                return ResourceManager.GetString("Main_LogIn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log in automatically.
+        /// </summary>
+        public static string Main_LogInAutomatically {
+            get {
+                return ResourceManager.GetString("Main_LogInAutomatically", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Maximize / restore.
+        /// </summary>
+        public static string Main_MaximizeRestore {
+            get {
+                return ResourceManager.GetString("Main_MaximizeRestore", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Minimize.
+        /// </summary>
+        public static string Main_Minimize {
+            get {
+                return ResourceManager.GetString("Main_Minimize", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please wait....
+        /// </summary>
+        public static string Main_PleaseWait {
+            get {
+                return ResourceManager.GetString("Main_PleaseWait", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show / hide the menu.
+        /// </summary>
+        public static string Main_ShowHideTheMenu {
+            get {
+                return ResourceManager.GetString("Main_ShowHideTheMenu", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close the application.
+        /// </summary>
+        public static string MyAccount_CloseTheApplication {
+            get {
+                return ResourceManager.GetString("MyAccount_CloseTheApplication", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Licence:.
+        /// </summary>
+        public static string MyAccount_LicenceLabel {
+            get {
+                return ResourceManager.GetString("MyAccount_LicenceLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Logged in:.
+        /// </summary>
+        public static string MyAccount_LoggedInLabel {
+            get {
+                return ResourceManager.GetString("MyAccount_LoggedInLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to My account on the website.
+        /// </summary>
+        public static string MyAccount_MyAccountOnTheWebsite {
+            get {
+                return ResourceManager.GetString("MyAccount_MyAccountOnTheWebsite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Renewal date:.
+        /// </summary>
+        public static string MyAccount_RenewalDateLabel {
+            get {
+                return ResourceManager.GetString("MyAccount_RenewalDateLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Restart.
+        /// </summary>
+        public static string MyAccount_Restart {
+            get {
+                return ResourceManager.GetString("MyAccount_Restart", resourceCulture);
             }
         }
         
@@ -960,6 +2751,159 @@ namespace MassPlanner.Properties {
         public static string PublishedPostsDetailedText {
             get {
                 return ResourceManager.GetString("PublishedPostsDetailedText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Browsers working at the same time:.
+        /// </summary>
+        public static string Settings_BrowserCountLabel {
+            get {
+                return ResourceManager.GetString("Settings_BrowserCountLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do not publish at night.
+        /// </summary>
+        public static string Settings_DoNotPublishAtNight {
+            get {
+                return ResourceManager.GetString("Settings_DoNotPublishAtNight", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to From (HH:mm):.
+        /// </summary>
+        public static string Settings_FromLabel {
+            get {
+                return ResourceManager.GetString("Settings_FromLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Language:.
+        /// </summary>
+        public static string Settings_LanguageLabel {
+            get {
+                return ResourceManager.GetString("Settings_LanguageLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Night mode.
+        /// </summary>
+        public static string Settings_NightMode {
+            get {
+                return ResourceManager.GetString("Settings_NightMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Night mode active now:.
+        /// </summary>
+        public static string Settings_NightModeActiveNowLabel {
+            get {
+                return ResourceManager.GetString("Settings_NightModeActiveNowLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Recreate the desktop shortcut at startup.
+        /// </summary>
+        public static string Settings_RecreateShortcut {
+            get {
+                return ResourceManager.GetString("Settings_RecreateShortcut", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Restart to apply.
+        /// </summary>
+        public static string Settings_RestartToApply {
+            get {
+                return ResourceManager.GetString("Settings_RestartToApply", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Run at system startup.
+        /// </summary>
+        public static string Settings_RunAtSystemStartup {
+            get {
+                return ResourceManager.GetString("Settings_RunAtSystemStartup", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show the tray notice when the window is closed to the tray.
+        /// </summary>
+        public static string Settings_ShowTrayNotice {
+            get {
+                return ResourceManager.GetString("Settings_ShowTrayNotice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to to (HH:mm):.
+        /// </summary>
+        public static string Settings_ToLabel {
+            get {
+                return ResourceManager.GetString("Settings_ToLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Average posts per day:.
+        /// </summary>
+        public static string Statistics_AveragePostsPerDayLabel {
+            get {
+                return ResourceManager.GetString("Statistics_AveragePostsPerDayLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Day.
+        /// </summary>
+        public static string Statistics_Day {
+            get {
+                return ResourceManager.GetString("Statistics_Day", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Most / fewest posts in a day:.
+        /// </summary>
+        public static string Statistics_MostFewestPostsLabel {
+            get {
+                return ResourceManager.GetString("Statistics_MostFewestPostsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Posts in the recorded days:.
+        /// </summary>
+        public static string Statistics_PostsInRecordedDaysLabel {
+            get {
+                return ResourceManager.GetString("Statistics_PostsInRecordedDaysLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Posts sent:.
+        /// </summary>
+        public static string Statistics_PostsSentLabel {
+            get {
+                return ResourceManager.GetString("Statistics_PostsSentLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unique posts sent:.
+        /// </summary>
+        public static string Statistics_UniquePostsSentLabel {
+            get {
+                return ResourceManager.GetString("Statistics_UniquePostsSentLabel", resourceCulture);
             }
         }
         
@@ -1410,6 +3354,60 @@ namespace MassPlanner.Properties {
         public static string Systray_Show {
             get {
                 return ResourceManager.GetString("Systray_Show", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Attach the error images.
+        /// </summary>
+        public static string Tools_AttachTheErrorImages {
+            get {
+                return ResourceManager.GetString("Tools_AttachTheErrorImages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Attach the logs.
+        /// </summary>
+        public static string Tools_AttachTheLogs {
+            get {
+                return ResourceManager.GetString("Tools_AttachTheLogs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Contact support.
+        /// </summary>
+        public static string Tools_ContactSupport {
+            get {
+                return ResourceManager.GetString("Tools_ContactSupport", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Message:.
+        /// </summary>
+        public static string Tools_MessageLabel {
+            get {
+                return ResourceManager.GetString("Tools_MessageLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Send.
+        /// </summary>
+        public static string Tools_Send {
+            get {
+                return ResourceManager.GetString("Tools_Send", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your email:.
+        /// </summary>
+        public static string Tools_YourEmailLabel {
+            get {
+                return ResourceManager.GetString("Tools_YourEmailLabel", resourceCulture);
             }
         }
         
