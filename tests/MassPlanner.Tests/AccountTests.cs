@@ -54,6 +54,8 @@ namespace MassPlanner.Tests
             account.SetValidStatus();
 
             account.SetTemporaryErrorStatus();
+            // Reported again before the connection comes back.
+            account.SetTemporaryErrorStatus();
             Assert.Equal(AccountStatus.NoInternetConnection, account.AccountStatus);
             Assert.False(account.IsActive);
             account.RestoreStatus();

@@ -101,6 +101,19 @@ namespace MassPlanner.Tests
         }
 
         [Fact]
+        public void DeletePosts_EmptiesActiveAndHistoryPosts()
+        {
+            var campaign = new Campaign();
+            campaign.AddPost(NewPost("waiting"));
+            campaign.HistoryPosts.Add(NewPost("sent"));
+
+            campaign.DeletePosts();
+
+            Assert.Empty(campaign.ActivePosts);
+            Assert.Empty(campaign.HistoryPosts);
+        }
+
+        [Fact]
         public void IsUniqueTextPost_PassesOverAnImageOnlyPost()
         {
             var campaign = new Campaign();

@@ -79,6 +79,17 @@ namespace MassPlanner.Tests
         }
 
         [Fact]
+        public void SelectedAccountLeavingTheAccounts_IsNoLongerCounted()
+        {
+            WrapperOf(facebook).IsSelected = true;
+            WrapperOf(twitter).IsSelected = true;
+
+            destList.SyncronizeAccounts(new[] { twitter });
+
+            Assert.Equal(1, destList.NumberOfSelectedSocialProfile);
+        }
+
+        [Fact]
         public void GroupGoneFromAccount_IsDeselectedAndUncounted()
         {
             var wrapper = WrapperOf(facebook);

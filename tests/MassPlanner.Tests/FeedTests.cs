@@ -57,12 +57,13 @@ namespace MassPlanner.Tests
             var feed = AddFeed(campaign, WriteRss("Roses"));
 
             RunFeedStep(campaign);
-            WriteRss("Roses", "Tulips");
+            // The new item's ID is part of the one already processed.
+            WriteRss("Roses", "Rose");
             feed.ForceUpdate();
             RunFeedStep(campaign);
 
             var gap = Environment.NewLine + Environment.NewLine;
-            Assert.Equal(new[] { "Roses" + gap + "About Roses", "Tulips" + gap + "About Tulips" },
+            Assert.Equal(new[] { "Roses" + gap + "About Roses", "Rose" + gap + "About Rose" },
                          campaign.ActivePosts.Select(p => p.Text));
             Assert.Equal(2, feed.NoQueudPosts);
         }
@@ -78,6 +79,23 @@ namespace MassPlanner.Tests
             Assert.Empty(campaign.ActivePosts);
             Assert.Equal(1, feed.NoFeedErrors);
             Assert.False(string.IsNullOrWhiteSpace(feed.LastError));
+        }
+
+        [Fact]
+        public void FeedStep_ItemWhoseImageFails_LeavesTheLaterItemsForTheNextRun()
+        {
+            var campaign = new Campaign();
+            campaign.FeedList.FeedAddImage = true;
+            var path = WriteRss("Roses", "Broken", "Tulips");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("<guid>Broken</guid>",
+                "<guid>Broken</guid><enclosure url=\"file:///missing/broken.jpg\" type=\"image/jpeg\" length=\"1\" />"));
+            var feed = AddFeed(campaign, path);
+
+            RunFeedStep(campaign);
+            RunFeedStep(campaign);
+
+            Assert.Equal(new[] { "Roses", "Tulips" }, campaign.ActivePosts.Select(p => p.Text.Split('\r', '\n')[0]));
+            Assert.Equal(1, feed.NoFeedErrors);
         }
 
         [Fact]

@@ -148,6 +148,29 @@ namespace MassPlanner.Tests
                 Assert.Equal(i, minutesIntoWindow / slot);
             }
         }
+
+        [Fact]
+        public void ZeroPostsPerDay_MeansTheDefaultFive()
+        {
+            ep.NumberOfPostsPerDay = 3;
+
+            ep.NumberOfPostsPerDay = 0;
+
+            Assert.Equal(5, ep.Timers.Count);
+        }
+
+        [Fact]
+        public void ProtobufCopy_KeepsTheWindowAndTheTimers()
+        {
+            ep.Hour2Limit = new DateTime(2000, 1, 1, 17, 0, 0);
+            ep.Hour1Limit = new DateTime(2000, 1, 1, 9, 0, 0);
+            ep.NumberOfPostsPerDay = 3;
+
+            var copy = ProtoBuf.Serializer.DeepClone(ep);
+
+            Assert.Equal(new[] { ep.Hour1Limit, ep.Hour2Limit }, new[] { copy.Hour1Limit, copy.Hour2Limit });
+            Assert.Equal(ep.Timers.Select(x => x.Start), copy.Timers.Select(x => x.Start));
+        }
     }
 
     /// <summary>
@@ -278,6 +301,18 @@ namespace MassPlanner.Tests
             var published = Enumerable.Range(1, 6).Where(day => item.ShouldPublish(tomorrowTen.AddDays(day).AddMinutes(30)));
 
             Assert.Equal(new[] { 3, 6 }, published);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void RepeatingItem_WaitsForTheStartsTimeOfDay(bool weekdays)
+        {
+            var day = tomorrowTen.AddDays(3);
+            var item = new SchedulingItem { StartDate = tomorrowTen, IsRepeat = weekdays, WeekDaysToPost = Enumerable.Repeat(true, 7).ToArray(), IsRepeatEveryXDays = !weekdays, RepeatEveryXDays = 3 };
+
+            Assert.False(item.ShouldPublish(day.AddHours(-4)));
+            Assert.True(item.ShouldPublish(day.AddMinutes(5)));
         }
     }
 }

@@ -651,12 +651,12 @@ namespace MassPlanner.Domain
         #endregion
 
         /// <summary>
-        /// A second call before RestoreStatus saves NoInternetConnection itself as the old status.
-        /// RestoreStatus then leaves the account in NoInternetConnection.
+        /// A second call before RestoreStatus keeps the status saved by the first, so RestoreStatus
+        /// still brings that one back.
         /// </summary>
         public void SetTemporaryErrorStatus()
         {
-            _oldStatus = this.AccountStatus;
+            if (this.AccountStatus != AccountStatus.NoInternetConnection) _oldStatus = this.AccountStatus;
             this.AccountStatus = AccountStatus.NoInternetConnection;
             AccountStatusTextComplementary = Localizations.AccountStatusInfo_NoInternetConnection;
             SetTimeStorage(TimeStorageConstantTempInternet, CampaignServices.LocalDateTime);

@@ -857,8 +857,8 @@ namespace MassPlanner.Domain
 
         public void DeletePosts()
         {
-            // Releases the resources of both active and history posts, then recomputes status and
-            // the pending-count text.
+            // Releases the resources of both active and history posts, empties both lists under
+            // their locks, then recomputes status and the pending-count text.
             foreach (Post post in this.ActivePosts)
             {
                 post.FreeResource();
@@ -869,6 +869,14 @@ namespace MassPlanner.Domain
                 post.FreeResource();
             }
 
+            lock (this.ActivePosts)
+            {
+                this.ActivePosts.Clear();
+            }
+            lock (this.HistoryPosts)
+            {
+                this.HistoryPosts.Clear();
+            }
             RefreshPublishingStatus();
             RaisePropertyChanged("PendingPostsDetailedText");
         }

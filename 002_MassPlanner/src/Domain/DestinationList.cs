@@ -48,14 +48,17 @@ namespace MassPlanner.Domain
         }
         /// <summary>
         /// Wraps every given account with this list as its notification target, then lets
-        /// SyncronizeLists reconcile WrappedAccounts against them by AccountId. Here null is passed
-        /// where the group and page versions pass a deselect action.
+        /// SyncronizeLists reconcile WrappedAccounts against them by AccountId. As in the group and
+        /// page versions, a dropped wrapper is deselected, so ItemRemoved lowers the count.
         /// </summary>
         public void SyncronizeAccounts(IEnumerable<Account> accountList)
         {
             var compare = new DestinationListAccountWrapperEqualityComparer();
             var currentList = accountList.Select(x => new DestinationListAccountWrapper(x.Id, this)).ToList();
-            LocalServices.SyncronizeLists(currentList, WrappedAccounts, compare, null);
+            LocalServices.SyncronizeLists(currentList, WrappedAccounts, compare, x =>
+            {
+                if (x.IsSelected) x.IsSelected = false;
+            });
         }
         /// <summary>
         /// Finds the wrapper whose resolved WrappedElement is this account and forwards its group

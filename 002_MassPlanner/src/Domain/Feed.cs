@@ -115,9 +115,8 @@ namespace MassPlanner.Domain
         }
 
         /// <summary>
-        /// The feed URL that is shortened so it fits the UI
+        /// The feed URL that is shortened so it fits the UI; computed, so not a protobuf member
         /// </summary>
-        [ProtoMember(2)]
         public string FeedURLShort
         {
             // Computed from FeedURL on each read; e.g. a 100-character URL becomes its first 80

@@ -122,9 +122,10 @@ namespace MassPlanner.Domain
         }
 
         /// <summary>
-        /// Raises no change event, unlike the other form values.
+        /// Raises no change event, unlike the other form values. Required, so that false is written
+        /// and not replaced by the constructor's true on load.
         /// </summary>
-        [ProtoMember(4)]
+        [ProtoMember(4, IsRequired = true)]
         public bool FeedAddText { get => feedAddText; set => feedAddText = value; }
 
         /// <summary>

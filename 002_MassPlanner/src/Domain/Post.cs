@@ -267,7 +267,11 @@ namespace MassPlanner.Domain
                 RaisePropertyChanged("CurrentImageText");
             }
         }
-        [ProtoMember(5)]
+        /// <summary>
+        /// protobuf-net loads the list whole through the setter, so the text counters are
+        /// refreshed once the images are there.
+        /// </summary>
+        [ProtoMember(5, OverwriteList = true)]
         public List<string> ImageRessources
         {
             get
@@ -282,6 +286,7 @@ namespace MassPlanner.Domain
             {
                 _imageRessources = value;
                 RaisePropertyChanged();
+                RefreshTextCounters();
             }
         }
         Dictionary<string, AccountScheduler> _accountSchedulers;

@@ -205,9 +205,10 @@ namespace MassPlanner.Domain
 
         /// <summary>
         /// Tag numbers are the protobuf wire identity, so existing numbers must keep their meaning
-        /// for saved profiles to load.
+        /// for saved profiles to load. The flags that default to true are required, so that false
+        /// is written and not replaced by the constructor's true on load.
         /// </summary>
-        [ProtoMember(1)]
+        [ProtoMember(1, IsRequired = true)]
         public bool RunAppAtSystemStartup
         {
             get { return runAppAtSystemStartup; }
@@ -271,14 +272,14 @@ namespace MassPlanner.Domain
         /// <summary>
         /// Plain persisted flag with no change notification, like RecreateDesktopShortcuts below.
         /// </summary>
-        [ProtoMember(3)]
+        [ProtoMember(3, IsRequired = true)]
         public bool ShowSysTrayTooltip
         {
             get { return showSysTrayTooltip; }
             set { showSysTrayTooltip = value; }
         }
 
-        [ProtoMember(4)]
+        [ProtoMember(4, IsRequired = true)]
         public bool RecreateDesktopShortcuts
         {
             get { return _recreateDesktopShortcuts; }

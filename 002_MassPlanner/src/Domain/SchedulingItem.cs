@@ -243,11 +243,11 @@ namespace MassPlanner.Domain
 
         private bool ShouldPublishForIsRepeatEveryXDays(DateTime dateTime, DateTime date)
         {
-            // Builds today's date at the start's time of day. The day passes when (dateTime minus
-            // that time) is under 90 minutes.
+            // Builds today's date at the start's time of day. The day passes from that time until
+            // 90 minutes after it.
             var stardDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, StartDate.Hour,
                 StartDate.Minute, StartDate.Second);
-            if (IsValidRepeatDate(date) && (dateTime - stardDateTime).TotalMinutes < 90)
+            if (IsValidRepeatDate(date) && dateTime >= stardDateTime && (dateTime - stardDateTime).TotalMinutes < 90)
             {
                 AddPublishedDate(date);
                 return true;
@@ -274,7 +274,7 @@ namespace MassPlanner.Domain
             // standing in for the interval test.
             var starDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, StartDate.Hour,
                 StartDate.Minute, StartDate.Second);
-            if (IsValidDayOfTheWeek(dateTime) && (dateTime - starDateTime).TotalMinutes < 90)
+            if (IsValidDayOfTheWeek(dateTime) && dateTime >= starDateTime && (dateTime - starDateTime).TotalMinutes < 90)
             {
                 AddPublishedDate(date);
                 return true;

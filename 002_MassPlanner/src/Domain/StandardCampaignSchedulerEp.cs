@@ -353,7 +353,9 @@ namespace MassPlanner.Domain
 
 
 
+        [ProtoMember(6)]
         private DateTime _hour1Limit;
+        [ProtoMember(7)]
         private DateTime _hour2Limit;
 
         [ProtoMember(2)]
@@ -368,8 +370,8 @@ namespace MassPlanner.Domain
         }
 
         /// <summary>
-        /// Neither limit is a proto member. Each change rebuilds today's timers and clears today's
-        /// history.
+        /// Both limits are stored through their fields (tags 6 and 7), so a load does not rebuild
+        /// the saved timers. Each change rebuilds today's timers and clears today's history.
         /// </summary>
         public DateTime Hour1Limit
         {
@@ -414,7 +416,8 @@ namespace MassPlanner.Domain
             }
             set
             {
-                _noPostsPerDay = value;
+                // Zero means the default of 5, as in the getter.
+                _noPostsPerDay = value == 0 ? 5 : value;
                 // Timers are rebuilt only when the count changes; setting the same number keeps
                 // today's times.
                 if (_noPostsPerDay != Timers.Count)
@@ -499,7 +502,11 @@ namespace MassPlanner.Domain
 
         private Base.ObservableRangeCollection<Timer> _timers;
 
-        [ProtoMember(5)]
+        /// <summary>
+        /// protobuf-net replaces the list through the setter, so saved timers are not added to the
+        /// ones the constructor built.
+        /// </summary>
+        [ProtoMember(5, OverwriteList = true)]
         public Base.ObservableRangeCollection<Timer> Timers
         {
             get

@@ -26,8 +26,8 @@ namespace MassPlanner.Service
     public class AppRuntime : IAppRuntime, ICallbackProvider
     {
         /// <summary>
-        /// Shared by all instances; it is used only to add 0 to 9 whole extra seconds to the
-        /// minimum wait.
+        /// Shared by all instances, so each use locks it; it is used only to add 0 to 9 whole extra
+        /// seconds to the minimum wait.
         /// </summary>
         private static Random rnd = new Random();
 
@@ -118,6 +118,7 @@ namespace MassPlanner.Service
             {
                 while (true)
                 {
+                    bool callbackQueued = false;
                     try
                     {
                         Thread.Sleep(300);
@@ -238,7 +239,10 @@ namespace MassPlanner.Service
                                 int diff = (CurrentItem.OperationData.MinimumWaitTimeSeconds - actualWaitTimeSeconds) * 1000;
                                 if (CurrentItem.OperationData.AllowRandomInMinimumWaitTime)
                                 {
-                                    diff = diff + rnd.Next(10) * 1000;
+                                    lock (rnd)
+                                    {
+                                        diff = diff + rnd.Next(10) * 1000;
+                                    }
                                 }
                                 Thread.Sleep(diff);
                             }
@@ -271,6 +275,7 @@ namespace MassPlanner.Service
                         // The loop does not wait for the callback; the runtime stays reserved
                         // until the callback's thread releases it.
                         ExecuteCallback();
+                        callbackQueued = true;
 
 
                         // A hidden browser is kept only when connected items are allowed and this
@@ -284,8 +289,10 @@ namespace MassPlanner.Service
                     catch (Exception ex)
                     {
                         // Any failure finalizes the item and reports it through the callback with
-                        // whatever success state the item holds, so the runtime is still released.
+                        // whatever success state the item holds, so the runtime is still released;
+                        // a callback already queued is not queued again.
                         LogService.LogException(ex);
+                        if (callbackQueued) continue;
                         // Finish the processing item in case of error. 
                         CurrentItem.IsFinalized = true;
                         ExecuteCallback();
@@ -415,12 +422,13 @@ namespace MassPlanner.Service
                     return;
 
                 // IsFinalized comes from the status, so a non-final message updates the result but
-                // leaves the loop waiting.
-                CurrentItem.IsFinalized = status.IsFinalized;
+                // leaves the loop waiting. It is set last, so the loop never reads a final item
+                // before its result.
                 CurrentItem.IsSuccesfull = status.IsSuccessful;
                 CurrentItem.ErrorCode = status.ErrorCode;
                 CurrentItem.LogData = status.Log;
                 CurrentItem.JsonResult = status.JsonResult;
+                CurrentItem.IsFinalized = status.IsFinalized;
             }
         }
         /// <summary>

@@ -77,14 +77,14 @@ namespace MassPlanner.Service
         /// </summary>
         public void SetNumberOfAppRuntime(int size)
         {
-            if (size == AppRuntimeList.Count)
-                return;
-            // A positive diff adds that many runtimes, and a negative one removes at most that
-            // many.
-            var diff = size - AppRuntimeList.Count;
-
             lock (this.AppRuntimeList)
             {
+                if (size == AppRuntimeList.Count)
+                    return;
+                // A positive diff adds that many runtimes, and a negative one removes at most that
+                // many. It is taken under the lock, so concurrent calls do not both apply it.
+                var diff = size - AppRuntimeList.Count;
+
                 for (int i = 0; i < Math.Abs(diff); i++)
                 {
                     if (diff > 0) { 

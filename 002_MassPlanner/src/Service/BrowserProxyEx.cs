@@ -170,10 +170,12 @@ namespace MassPlanner.Service
             {
                 // GetProcessById throws when the process is gone. The catch logs that case, and
                 // the state flags are still reset afterwards.
-                var process = Process.GetProcessById(ProcessId);
-                if (process != null && !process.HasExited)
+                using (var process = Process.GetProcessById(ProcessId))
                 {
-                    process.Kill();
+                    if (process != null && !process.HasExited)
+                    {
+                        process.Kill();
+                    }
                 }
             }
             catch (Exception ex)
@@ -205,10 +207,12 @@ namespace MassPlanner.Service
               
                 try
                 {
-                    var process = Process.GetProcessById(ProcessId);
-                    if (process != null && !process.HasExited)
+                    using (var process = Process.GetProcessById(ProcessId))
                     {
-                        process.Kill();
+                        if (process != null && !process.HasExited)
+                        {
+                            process.Kill();
+                        }
                     }
                 }
                 catch (Exception e)
@@ -401,6 +405,8 @@ namespace MassPlanner.Service
             }
             p.StartInfo.Arguments = arguments; 
             p.Start();
+            // Releases only the handle; the browser process goes on.
+            p.Dispose();
 
         }
 

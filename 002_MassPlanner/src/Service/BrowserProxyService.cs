@@ -121,6 +121,8 @@ namespace MassPlanner.Service
         public void ProcessMessageFromEmbeddedBrowser(ProcessingItemStatus result, int id)
         {
             var proxy = GetProxy(id);
+            // A browser whose account was removed has no proxy left to report for.
+            if (proxy == null) return;
 
             string account = proxy.BrowserCookieFolderName;
             OnMessageFromEmbeddedBrowser(account, result);
@@ -141,6 +143,7 @@ namespace MassPlanner.Service
         public void ConfirmLoggedOnFacebook(int id)
         {
             var proxy = GetProxy(id);
+            if (proxy == null) return;
 
             OnConfirmLoggedInBrowser(proxy.BrowserCookieFolderName);
         }
@@ -164,6 +167,7 @@ namespace MassPlanner.Service
         public void WindowIsHidden(int id)
         {
             var proxy = GetProxy(id);
+            if (proxy == null) return;
             proxy.IsVisible = false;
         }
 
@@ -175,12 +179,14 @@ namespace MassPlanner.Service
         public void BrowserInitialized(int uniqueId)
         {
             var proxy = GetProxy(uniqueId);
+            if (proxy == null) return;
             proxy.IsInitialized = true;
         }
 
         public void BrowserCreated(int uniqueId)
         {
             var proxy = GetProxy(uniqueId);
+            if (proxy == null) return;
             proxy.IsCreated = true;
         }
 

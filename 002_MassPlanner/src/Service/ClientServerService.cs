@@ -313,8 +313,8 @@ namespace MassPlanner.Service
         private void ProcessServerCommunicationError(Exception exception)
         {
             LogService.LogException(exception, "");
-            NumberOfConsecutiveServerErrors++;
-            if (NumberOfConsecutiveServerErrors == MaxNumberErrors)
+            // Interlocked, since several background loops report errors at once.
+            if (Interlocked.Increment(ref NumberOfConsecutiveServerErrors) == MaxNumberErrors)
             {
                 CampaignServices.CheckBeginInvokeOnUI(() => Storage.Runtime.SetIsNotConnectedToServer());
             }

@@ -19,8 +19,10 @@ namespace MassPlanner.Service
             var imagePath = Path.GetTempFileName();
             if (IsBase64(imageUrl))
             {
-                var img = GetImageFrombase64(imageUrl);
-                img.Save(imagePath);
+                using (var img = GetImageFrombase64(imageUrl))
+                {
+                    img.Save(imagePath);
+                }
                 return imagePath;
             }
             using (WebClient client = new WebClient())

@@ -56,7 +56,12 @@ namespace MassPlanner.Service
                     try
                     {
                         localPath = CampaignServices.DownloadUrlSaveAsImageFile(url);
-                        if (IsCancelled) return;
+                        if (IsCancelled)
+                        {
+                            // Nobody takes the file after a cancel, so it is not left behind.
+                            CampaignServices.DeleteFile(localPath);
+                            return;
+                        }
                         if (CampaignServices.IsValidImage(localPath))
                         {
                             ImagePathList.Add(localPath);
@@ -100,7 +105,11 @@ namespace MassPlanner.Service
                         string x = m.Groups[1].Value;
                         var uri = new Uri(new Uri(baseUrl), x);
                         var imagePath = CampaignServices.DownloadUrlSaveAsImageFile(uri.OriginalString);
-                        if (IsCancelled) return returnValue;
+                        if (IsCancelled)
+                        {
+                            CampaignServices.DeleteFile(imagePath);
+                            return returnValue;
+                        }
                         // Keeps only valid images larger than 3072 bytes; smaller or invalid
                         // downloads are deleted, and delete errors are ignored.
                         if (new FileInfo(imagePath).Length > 1024*3 && CampaignServices.IsValidImage(imagePath))

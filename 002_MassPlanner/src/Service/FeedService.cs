@@ -83,9 +83,12 @@ namespace MassPlanner.Service
                     int count = 0;
                     // Items without an ID are skipped, as are IDs already listed in ProcessedIds.
                     fItems = fItems.Where(x => !string.IsNullOrWhiteSpace(x.ID)
-                        && (!activeFeed.ProcessedIds.Contains(x.ID)));
+                        && (!activeFeed.ProcessedIds.Split(',').Contains(x.ID)));
                     foreach (var item in fItems)
                     {
+                        // Marking the ID before the item is handled means items already queued are
+                        // not queued again, and an item that throws is not tried again.
+                        activeFeed.ProcessedIds += item.ID + ",";
                         long cLength = -1;
                         string imgCandidate = null;
                         var fullText = GetFullPostText(feedHandler, item, activeFeed);
@@ -192,9 +195,6 @@ namespace MassPlanner.Service
                         {
                             AddTextPost(feedHandler, fullText, onlyImages);
                         }
-                        // Marking the ID right after each item means items already queued are not
-                        // queued again, even if a later item throws.
-                        activeFeed.ProcessedIds += item.ID + ",";
                         if (!onlyImages)
                         {
                             count++;
@@ -210,17 +210,17 @@ namespace MassPlanner.Service
                             showStatus(count);
                         }
                     });
+                    // Set only when the step went through; the next run passes this time to
+                    // GetFeedItems.
+                    activeFeed.LastUpdateDate = DateTime.UtcNow;
                 }
                 catch (Exception ex)
                 {
-                    // An exception drops the rest of this feed's items for this run and records
-                    // only the last message.
+                    // An exception stops this feed's items for this run and records only the last
+                    // message. The update time stays, so the next run reads the rest again.
                     activeFeed.NoFeedErrors += 1;
                     activeFeed.LastError = ex.Message;
                 }
-                // Set whether or not the step failed; the next run passes this time to
-                // GetFeedItems.
-                activeFeed.LastUpdateDate = DateTime.UtcNow;
             }
         }
 

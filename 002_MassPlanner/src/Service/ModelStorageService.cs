@@ -135,10 +135,13 @@ namespace MassPlanner.Service
                 //profile
                 allDomainObject.Add(ProfileStorageName, Profile);
 
-                //accounts
-                foreach (var account in Accounts)
+                //accounts, under the lock that AddAccount and RemoveAccount take
+                lock (Accounts)
                 {
-                    allDomainObject.Add(account.UniqueName, account);
+                    foreach (var account in Accounts)
+                    {
+                        allDomainObject.Add(account.UniqueName, account);
+                    }
                 }
 
                 //active posts
@@ -277,7 +280,9 @@ namespace MassPlanner.Service
                         // Monitor.Enter with a ref flag lets the finally block release the lock
                         // only if it was actually taken.
                         Monitor.Enter(profileSync, ref gotLock);
-                        _profile = Load<Profile>(ProfileStorageName);
+                        // Checked again under the lock, so a profile another thread loaded meanwhile
+                        // is kept.
+                        if (_profile == null) _profile = Load<Profile>(ProfileStorageName);
                         if (_profile == null)
                         {
                             _profile = new Profile();
@@ -483,7 +488,7 @@ namespace MassPlanner.Service
                         #region trying new code
 
                         stream.Position = 0;
-                        using (FileStream f = File.OpenWrite(temPFileName))
+                        using (FileStream f = File.Create(temPFileName))
                         {
                             stream.CopyTo(f);
                         }
@@ -524,6 +529,9 @@ namespace MassPlanner.Service
             }
             catch (Exception ex)
             {
+                // The files were not replaced, so the recorded hash is dropped and the next save
+                // writes again.
+                fileSaveHashes[fileName] = 0;
                 CampaignServices.LogException(ex, "Save End " + fileFinalName);
             }
         }

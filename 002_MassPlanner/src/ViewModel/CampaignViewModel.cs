@@ -824,6 +824,8 @@ namespace MassPlanner.ViewModel
                 {
                     var post = Post.NewTextImagePost();
                     var img = post.AddImage(file);
+                    // A file that does not load as an image gives no post.
+                    if (img == null) continue;
 
                     // The file name is used as text before the uniqueness check, so the option
                     // applies only to posts that are actually staged.

@@ -1144,13 +1144,13 @@ namespace MassPlanner.ViewModel
         }
         
         /// <summary>
-        /// Items without a link are skipped. Otherwise the embedded browser of the item's account
-        /// opens it, which expects that account to still be registered.
+        /// Items without a link are skipped, as are items whose account is no longer registered.
+        /// Otherwise the embedded browser of the item's account opens it.
         /// </summary>
         void BrowseEmbeddedHistoryItem(HistoryScheduleItem item)
         {
             if (item.Link == null) return;
-            GetAccountViewModel(item.AccountUniqueName).BrowseEmbeddedHistoryItem(item);
+            GetAccountViewModel(item.AccountUniqueName)?.BrowseEmbeddedHistoryItem(item);
         }
 
         RelayCommand<string> _browseEmbeddedCommand;
@@ -1252,11 +1252,11 @@ namespace MassPlanner.ViewModel
         }
         /// <summary>
         /// Deletion and its confirmation prompt happen in DeleteAccountViewModel; this method then
-        /// adds the status line naming the account.
+        /// adds the status line naming the account, once it was deleted.
         /// </summary>
         void DeleteAccount(AccountViewModel accountViewModel)
         {
-            DeleteAccountViewModel(accountViewModel);
+            if (!DeleteAccountViewModel(accountViewModel)) return;
             Runtime.AddStatusInfo(String.Format(Localizations.StatusInfo_DeleteAccount, accountViewModel.Account.Name),false);
         }
 
@@ -1352,12 +1352,16 @@ namespace MassPlanner.ViewModel
         }
 
         /// <summary>
-        /// Adds the wrapper to the list and then registers a browser for its account. The
-        /// background loops pick the account up on their next snapshot.
+        /// Adds the wrapper to the list, under the lock the snapshots take, and then registers a
+        /// browser for its account. The background loops pick the account up on their next
+        /// snapshot.
         /// </summary>
         public void RegisterAccountViewModel(AccountViewModel vm)
         {
-            AccountViewModelList.Add(vm);
+            lock (AccountViewModelList)
+            {
+                AccountViewModelList.Add(vm);
+            }
             BrowserProxyService.RegisterBrowser(vm.Account);
         }
 
@@ -1365,16 +1369,20 @@ namespace MassPlanner.ViewModel
         /// Deletes only after confirmation. The wrapper leaves the list first, so later loop
         /// snapshots no longer include it. Then the browser is removed, the account leaves storage,
         /// its cookie folder is deleted on a delay, and the destination lists resync to the
-        /// remaining accounts.
+        /// remaining accounts. Answers whether the account was deleted.
         /// </summary>
-        public void DeleteAccountViewModel(AccountViewModel vm)
+        public bool DeleteAccountViewModel(AccountViewModel vm)
         {
-            if (!Navigation.DisplayConfirmationMessage(Localizations.Account_ConfirmAccountDelete)) return;
-            AccountViewModelList.Remove(vm);
+            if (!Navigation.DisplayConfirmationMessage(Localizations.Account_ConfirmAccountDelete)) return false;
+            lock (AccountViewModelList)
+            {
+                AccountViewModelList.Remove(vm);
+            }
             BrowserProxyService.RemoveBrowser(vm.Account);
             ModelStorage.RemoveAccount(vm.Account);
             DeleteCookiesFolder(vm.Account.UniqueName);
             SyncroniseDestinationListsAccounts();
+            return true;
         }
 
         /// <summary>

@@ -1,8 +1,8 @@
 /*
  * Gives domain objects change notification. RaisePropertyChanged(string) checks by reflection that
- * a public property with that name exists, then raises PropertyChanged. The parameterless overload
- * walks the call stack to find the property setter it was called from and raises for that
- * property. DEBUG is defined for this file, so the Conditional check inside
+ * a public property with that name exists, then raises PropertyChanged. Called with no argument,
+ * the compiler passes the name of the calling property, so a setter raises for itself however the
+ * JIT inlines it. DEBUG is defined for this file, so the Conditional check inside
  * RaisePropertyChanged(string) is always compiled in, and a wrong name throws ArgumentException.
  * The event field is not serialized, so subscribers do not travel with a serialized object.
  */
@@ -11,6 +11,7 @@ using System;
 using System.Diagnostics;
 using System.ComponentModel;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight.Threading;
 
 namespace MassPlanner.Domain.Base
@@ -47,8 +48,8 @@ namespace MassPlanner.Domain.Base
 		/// <summary>
 		/// Raises the PropertyChanged event for current property
 		/// </summary>
-		/// <param name="propertyName">Name of the property that changed.</param>
-		protected virtual void RaisePropertyChanged(string propertyName)
+		/// <param name="propertyName">Name of the property that changed; left out, the calling property.</param>
+		protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null)
 		{
 			// Verify that the property name matches a real, public, instance property on this object.
 			VerifyPropertyName(propertyName);
@@ -57,30 +58,6 @@ namespace MassPlanner.Domain.Base
 			{
 				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
-		}
-
-		/// <summary>
-		/// Raises <see cref="PropertyChanged"/> event
-		/// </summary>
-		public void RaisePropertyChanged()
-		{
-			// Frame 0 is this method, and the scan walks outward to the first special-name method
-			// starting with "set_". If no setter is on the stack, the loop ends and the exception
-			// below is thrown.
-			var stackTrace = new StackTrace();
-			int callStackFrameCount = stackTrace.FrameCount;
-			for (int i = 0; i < callStackFrameCount; i++)
-			{
-				var methodInfo = stackTrace.GetFrame(i).GetMethod() as MethodInfo;
-				if (methodInfo != null && methodInfo.IsSpecialName && methodInfo.Name.StartsWith("set_"))
-				{
-					// Dropping the four-character prefix turns "set_Name" into "Name".
-					RaisePropertyChanged(methodInfo.Name.Substring(4));
-					return;
-				}
-			}
-
-			throw new InvalidOperationException("NotifyPropertyChanged() can only by invoked within a property setter.");
 		}
 
 		public static Random rnd=new Random();

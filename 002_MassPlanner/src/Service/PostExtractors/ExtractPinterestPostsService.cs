@@ -80,6 +80,8 @@ namespace MassPlanner.Service.PostExtractors
                         var pinExtracted = CampaignServices.DownloadUrl(pinUrl);
                         if (pinExtracted == null)
                         {
+                            // A failed page still counts toward imageCount.
+                            if (totalLinks >= imageCount) break;
                             continue;
                         }
 
