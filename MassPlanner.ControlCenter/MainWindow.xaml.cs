@@ -52,26 +52,25 @@ namespace MassPlanner.ControlCenter
             Hide();
             RunMassPlannerIfProcessIsNotPresentThread();
             RunMassPlannerIfProcessIsNotAliveThread();
-	        var ipcMaximizeFileName = "stopCC.mp";
             // Watcher events arrive on a worker thread, so Kill, which disposes the tray icon, is
             // marshalled to the UI thread. The static field keeps the watcher referenced.
-            closeWatcher = ConfigureFileWatchers(ipcMaximizeFileName, () => DispatcherHelper.CheckBeginInvokeOnUI(() => Kill()));
+            closeWatcher = ConfigureFileWatcher("stopCC.mp", () => DispatcherHelper.CheckBeginInvokeOnUI(() => Kill()));
         }
 
 
-        private static FileSystemWatcher ConfigureFileWatchers(string ipcMaximizeFileName, Action action)
+        private static FileSystemWatcher ConfigureFileWatcher(string fileName, Action action)
 	    {
-            FileSystemWatcher ipcUpdateWatcher = new System.IO.FileSystemWatcher
+            FileSystemWatcher watcher = new System.IO.FileSystemWatcher
 	        {
                 Path = CampaignServices.GetFullLocalPath("."),
 	            NotifyFilter = System.IO.NotifyFilters.FileName,
-	            Filter = ipcMaximizeFileName
+	            Filter = fileName
 	        };
             // Only creation fires, so a signal file that already exists must be deleted before it
             // is written again.
-            ipcUpdateWatcher.Created += (x, y) => action();
-	        ipcUpdateWatcher.EnableRaisingEvents = true;
-	        return ipcUpdateWatcher;
+            watcher.Created += (x, y) => action();
+	        watcher.EnableRaisingEvents = true;
+	        return watcher;
 	    }
 
 	    public RelayCommand ShowApplicationCommand
@@ -86,39 +85,39 @@ namespace MassPlanner.ControlCenter
 
 		public void ExitApp(object sender, System.Windows.RoutedEventArgs e)
 		{
-			var ipcMaximizeFileName = CampaignServices.GetFullLocalPath("stopMp.mp");
-			if (File.Exists(ipcMaximizeFileName))
+			var stopFileName = CampaignServices.GetFullLocalPath("stopMp.mp");
+			if (File.Exists(stopFileName))
 			{
-				File.Delete(ipcMaximizeFileName);
+				File.Delete(stopFileName);
 			}
 			// The stop signal is written before Kill, because nothing after Kill runs.
-			File.WriteAllText(ipcMaximizeFileName, "STOP");
+			File.WriteAllText(stopFileName, "STOP");
             Kill();
 		}
 
 		void Button_Restart(object sender, System.Windows.RoutedEventArgs e)
 		{
 			// Deleting first makes the write create the file anew instead of overwriting it.
-			var ipcMaximizeFileName = CampaignServices.GetFullLocalPath("stopMp2.mp");
-			if (File.Exists(ipcMaximizeFileName))
+			var stopFileName = CampaignServices.GetFullLocalPath("stopMp2.mp");
+			if (File.Exists(stopFileName))
 			{
-				File.Delete(ipcMaximizeFileName);
+				File.Delete(stopFileName);
 			}
-			File.WriteAllText(ipcMaximizeFileName, "STOP");
+			File.WriteAllText(stopFileName, "STOP");
             CampaignServices.ExecuteAsync(() =>
             {
                 int i = 0;
                 while (true)
                 {
                     i++;
-                    var process = Process.GetProcessesByName(processName);
-                    if (!process.Any()) break;
+                    var processes = Process.GetProcessesByName(processName);
+                    if (!processes.Any()) break;
                     System.Threading.Thread.Sleep(1000);
                     // After about ten one-second polls, any instance still running is killed
                     // before the restart.
                     if (i == 10)
                     {
-                        foreach (var p in process)
+                        foreach (var p in processes)
                         {
                             p.Kill();
                         }
@@ -134,7 +133,7 @@ namespace MassPlanner.ControlCenter
         {
             Show();
             Activate();
-            notifiyIconCtrl.HideBalloonTip();
+            notifyIconCtrl.HideBalloonTip();
         }
 
         private void RunMassPlannerIfProcessIsNotPresentThread()
@@ -220,14 +219,12 @@ namespace MassPlanner.ControlCenter
             if (!File.Exists(fileName)) return true;
             var totalSeconds = DateTime.UtcNow.Subtract(File.GetLastWriteTimeUtc(fileName)).TotalSeconds;
 
-            var result = totalSeconds > 60;
-            return result;
+            return totalSeconds > 60;
         }
 
         private bool MassPlannerProcessIsPresent()
         {
-            var mpnewprocess = Process.GetProcessesByName(processName);
-            return mpnewprocess.Any();
+            return Process.GetProcessesByName(processName).Any();
         }
 
         private void RunMassPlannerIfProcessIsNotPresent()
@@ -269,17 +266,17 @@ namespace MassPlanner.ControlCenter
         private void Kill()
         {
             // Kill skips normal shutdown, so the tray icon is removed explicitly first.
-            notifiyIconCtrl.Dispose();
+            notifyIconCtrl.Dispose();
             Process.GetCurrentProcess().Kill();
         }
 
 	    private bool NoMassPlannerProcessPresent()
 		{
-			var mpnewprocess = Process.GetProcessesByName(processName);
+			var massPlannerProcesses = Process.GetProcessesByName(processName);
 			// A running updater counts as present, so the application is not started during an
 			// update.
-			var updaterprocess = Process.GetProcessesByName("MassPlannerNew.Updater");
-			return !mpnewprocess.Any() && !updaterprocess.Any();
+			var updaterProcesses = Process.GetProcessesByName("MassPlannerNew.Updater");
+			return !massPlannerProcesses.Any() && !updaterProcesses.Any();
 		}
 
 		/// <summary>
@@ -305,8 +302,7 @@ namespace MassPlanner.ControlCenter
                 if (!File.Exists("controlCenter.settings")) return new Settings();
                 using (var stream = File.OpenRead("controlCenter.settings"))
                 {
-                    var loadSettings = serializer.Deserialize(stream) as Settings;
-                    return loadSettings;
+                    return serializer.Deserialize(stream) as Settings;
                 }
             }
             catch (Exception e)
@@ -332,7 +328,7 @@ namespace MassPlanner.ControlCenter
             }
         }
 
-		void Button_Click(object sender, System.Windows.RoutedEventArgs e)
+		void OpenLogs(object sender, System.Windows.RoutedEventArgs e)
 		{
             const string logsDirName = "Logs";
 		    var fullLocalPath = CampaignServices.GetFullLocalPath(logsDirName);
@@ -346,7 +342,7 @@ namespace MassPlanner.ControlCenter
                 Verb = "open" // <== fundamental
             });
         }
-		void Button_Click_1(object sender, System.Windows.RoutedEventArgs e)
+		void OpenErrorImages(object sender, System.Windows.RoutedEventArgs e)
 		{
             const string imagesDirName = "errorImages/";
             var fullLocalPath = CampaignServices.GetFullLocalPath(imagesDirName);
