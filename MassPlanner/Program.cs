@@ -68,15 +68,14 @@ namespace MassPlanner
 
             TopViewModel = topViewModel;
 
-            var tvm = topViewModel;
-            var systrayiconService = IOCProvider.Instance.Get<SystrayIconService>();
-            int v1, v2;
-            ThreadPool.GetMinThreads(out v1, out v2);
+            var systrayIconService = IOCProvider.Instance.Get<SystrayIconService>();
+            int workerThreads, completionPortThreads;
+            ThreadPool.GetMinThreads(out workerThreads, out completionPortThreads);
             // Replaces the minimum of 100 set in InitSystem, so the effective worker-thread
             // minimum is 50; the I/O completion minimum is left as it was read.
-            ThreadPool.SetMinThreads(50, v2);
+            ThreadPool.SetMinThreads(50, completionPortThreads);
 
-            tvm.InitialiseStorage();
+            topViewModel.InitialiseStorage();
 
             CleanLogsAndImages();
 
@@ -86,26 +85,26 @@ namespace MassPlanner
             // folder, and the server communication started further down is skipped.
             if (IsDevModeActive)
             {
-                tvm.Runtime.UniqueFile = File.ReadAllText(CampaignServices.GetFullLocalPath("Resources/full.js"));
+                topViewModel.Runtime.UniqueFile = File.ReadAllText(CampaignServices.GetFullLocalPath("Resources/full.js"));
            
-                tvm.Runtime.UpdateModuleStatus();
+                topViewModel.Runtime.UpdateModuleStatus();
             }
 
 
 
-            tvm.InitialiseLongRunningAsyncTasks();
+            topViewModel.InitialiseLongRunningAsyncTasks();
 
             // The old Control Center was told to stop above and the heartbeat now runs, so a new
             // watchdog can start.
             StartControlCenter();
 
-            tvm.StorageFrontsSyncronization();
+            topViewModel.StorageFrontsSyncronization();
 
-            InitiSystrayIconService(systrayiconService);
+            InitSystrayIconService(systrayIconService);
 
-            SetCurretCulture();
+            SetCurrentCulture();
 
-            tvm.AddStartupStatusItems();
+            topViewModel.AddStartupStatusItems();
 
             // The App constructor sets Application.Current, so it must run before the dispatcher
             // handler is attached on the next line.
@@ -137,9 +136,9 @@ namespace MassPlanner
             application.Run(application.MainWindow);
 
             // Reached only after the message loop returns, once the application has shut down.
-            systrayiconService.Close();
+            systrayIconService.Close();
 
-            tvm.ModelStorage.Save(true);
+            topViewModel.ModelStorage.Save(true);
 
             LocalServices.KillExistingControlCenter();
 
@@ -265,7 +264,7 @@ namespace MassPlanner
 
             if (isUpdateNeeded)
             {
-                AddFaileUploadAttempt();
+                AddFailedUpdateAttempt();
                 var failedAttempts = GetNoFailedAttempts();
                 if (failedAttempts <= 2)
                 {
@@ -304,9 +303,9 @@ namespace MassPlanner
                     LocalServices.FastQuit();
                 }
             }
-            catch (Exception es)
+            catch (Exception ex)
             {
-                CampaignServices.LogException(es, "Update");
+                CampaignServices.LogException(ex, "Update");
                 LocalServices.FastQuit();
             }
         }
@@ -327,7 +326,7 @@ namespace MassPlanner
             return Directory.GetFiles(".", "failedUpdateFile*").Length;
         }
 
-        static void AddFaileUploadAttempt()
+        static void AddFailedUpdateAttempt()
         {
             // A random suffix from 0 to 9999 gives each attempt its own file name. A repeated
             // number overwrites an existing marker and so is counted once.
@@ -343,12 +342,12 @@ namespace MassPlanner
         {
             try
             {
-                var sload =
+                var temporaryFiles =
                    Directory.EnumerateFiles(CampaignServices.GetFullLocalPath("."), "*.*", SearchOption.TopDirectoryOnly).Where(
                        s => s.EndsWith(".tmp", StringComparison.InvariantCultureIgnoreCase) ||
                             s.EndsWith(".PendingOverwrite", StringComparison.InvariantCultureIgnoreCase));
 
-                foreach (var fileName in sload)
+                foreach (var fileName in temporaryFiles)
                 {
                     // Existence is checked again because the enumeration is lazy, and a file can
                     // disappear before it is reached.
@@ -373,32 +372,32 @@ namespace MassPlanner
         /// Needs the container to be configured. It creates the notify icon and attaches a two-item
         /// context menu.
         /// </summary>
-        private static void InitiSystrayIconService(SystrayIconService systrayiconService)
+        private static void InitSystrayIconService(SystrayIconService systrayIconService)
         {
-            systrayiconService.Initialize();
+            systrayIconService.Initialize();
             // This handler runs on every mouse click of any button, including the right click that
             // opens the menu.
-            systrayiconService.NotifyIcon.MouseClick += NotifyIcon_MouseDoubleClick;
+            systrayIconService.NotifyIcon.MouseClick += NotifyIcon_MouseClick;
 
-            System.Windows.Forms.ContextMenu contextMenu1 = new System.Windows.Forms.ContextMenu();
-            System.Windows.Forms.MenuItem menuItem1 = new System.Windows.Forms.MenuItem();
-            System.Windows.Forms.MenuItem menuItem2 = new System.Windows.Forms.MenuItem();
-            contextMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItem1, menuItem2 });
-            menuItem1.Index = 0;
-            menuItem1.Text = Localizations.Systray_Show;
-            menuItem1.Click += (x, y) => MainWindow.Instance.ForceMaximize();
-            menuItem2.Index = 1;
+            System.Windows.Forms.ContextMenu contextMenu = new System.Windows.Forms.ContextMenu();
+            System.Windows.Forms.MenuItem showMenuItem = new System.Windows.Forms.MenuItem();
+            System.Windows.Forms.MenuItem exitMenuItem = new System.Windows.Forms.MenuItem();
+            contextMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { showMenuItem, exitMenuItem });
+            showMenuItem.Index = 0;
+            showMenuItem.Text = Localizations.Systray_Show;
+            showMenuItem.Click += (x, y) => MainWindow.Instance.ForceMaximize();
+            exitMenuItem.Index = 1;
 
-            menuItem2.Text = Localizations.Systray_Exit;
+            exitMenuItem.Text = Localizations.Systray_Exit;
             // Exit saves and quits with the argument false, the same path the stopMp.mp marker
             // uses.
-            menuItem2.Click += (x, y) => LocalServices.SaveAndExit(false);
-            systrayiconService.NotifyIcon.ContextMenu = contextMenu1;
+            exitMenuItem.Click += (x, y) => LocalServices.SaveAndExit(false);
+            systrayIconService.NotifyIcon.ContextMenu = contextMenu;
 
         }
 
 
-        private static void NotifyIcon_MouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
+        private static void NotifyIcon_MouseClick(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             if (MainWindow.Instance == null) return;
 
@@ -412,7 +411,7 @@ namespace MassPlanner
         /// </summary>
         private static void ConfigureFileWatchers()
         {
-            maximizeWatcher = ConfigureFileWatchers("_goVisible_", () =>
+            maximizeWatcher = ConfigureFileWatcher("_goVisible_", () =>
             {
                 if (MainWindow.Instance != null)
                 {
@@ -422,8 +421,8 @@ namespace MassPlanner
 
 
 
-            closeWatcher = ConfigureFileWatchers("stopMp.mp", () => LocalServices.SaveAndExit(false));
-            restartWatcher = ConfigureFileWatchers("stopMp2.mp", () => LocalServices.RestartApp());
+            closeWatcher = ConfigureFileWatcher("stopMp.mp", () => LocalServices.SaveAndExit(false));
+            restartWatcher = ConfigureFileWatcher("stopMp2.mp", () => LocalServices.RestartApp());
         }
 
         /// <summary>
@@ -431,13 +430,13 @@ namespace MassPlanner
         /// of that file triggers the action; rewriting an existing file raises no Created event.
         /// The action runs on a FileSystemWatcher worker thread, not on the UI thread.
         /// </summary>
-        static FileSystemWatcher ConfigureFileWatchers(string ipcMaximizeFileName, Action action)
+        static FileSystemWatcher ConfigureFileWatcher(string fileName, Action action)
         {
             var watcher = new FileSystemWatcher
             {
                 Path = CampaignServices.GetFullLocalPath("."),
                 NotifyFilter = NotifyFilters.FileName,
-                Filter = ipcMaximizeFileName
+                Filter = fileName
 
             };
 
@@ -475,7 +474,7 @@ namespace MassPlanner
             }
         }
 
-        private static void SetCurretCulture()
+        private static void SetCurrentCulture()
         {
             var modelStorage = IOCProvider.Instance.Get<ModelStorageService>();
             // Falls back to en-US when the profile has no culture stored.
@@ -494,8 +493,7 @@ namespace MassPlanner
         /// </summary>
         private static void Current_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            var ex = e.Exception;
-            CampaignServices.LogException(ex, "Current_DispatcherUnhandledException");
+            CampaignServices.LogException(e.Exception, "Current_DispatcherUnhandledException");
         }
 
         static void ConfigDI()
@@ -541,9 +539,9 @@ namespace MassPlanner
 
             ClientConstants.IsDevMode = IsDevModeActive;
 
-            int v1, v2;
-            ThreadPool.GetMinThreads(out v1, out v2);
-            ThreadPool.SetMinThreads(100, v2);
+            int workerThreads, completionPortThreads;
+            ThreadPool.GetMinThreads(out workerThreads, out completionPortThreads);
+            ThreadPool.SetMinThreads(100, completionPortThreads);
         }
 
         /// <summary>
@@ -611,16 +609,16 @@ namespace MassPlanner
         /// </summary>
         private static void DeleteFiles(string localFolderName, string extension, int daysOldToDelete)
         {
-            var logsFolder = CampaignServices.GetFullLocalPath(localFolderName);
+            var folderPath = CampaignServices.GetFullLocalPath(localFolderName);
 
-            var di = new DirectoryInfo(logsFolder);
+            var di = new DirectoryInfo(folderPath);
             if (!di.Exists)
             {
                 return;
             }
-            var logFiles = di.GetFiles(extension);
+            var files = di.GetFiles(extension);
 
-            foreach (var fileInfo in logFiles)
+            foreach (var fileInfo in files)
             {
                 if ((CampaignServices.UtcTime - fileInfo.LastWriteTimeUtc).TotalDays > daysOldToDelete)
                 {

@@ -52,7 +52,7 @@ namespace MassPlanner.Service
         /// so ReserveRuntime fails until the loop is started; ReserveRuntime sets it false and
         /// ReleaseRuntime sets it back.
         /// </summary>
-        private bool isFinished = false;
+        private bool isFree = false;
 
         /// <summary>
         /// Service to log cefSharp events
@@ -67,7 +67,7 @@ namespace MassPlanner.Service
         /// Guards StartProcessingThread against a second call, which would start a second loop over
         /// the same state.
         /// </summary>
-        private bool init = false;
+        private bool isStarted = false;
         #endregion
 
         #region Constructors
@@ -108,12 +108,12 @@ namespace MassPlanner.Service
         #region PublicMethods
         public void StartProcessingThread()
         {
-            Check.Require(!init, "StartProcessingThread must be called only once");
+            Check.Require(!isStarted, "StartProcessingThread must be called only once");
 
             CampaignServices.LogMessage("StartProcessingThread");
-            init = true;
+            isStarted = true;
             // Marks the runtime free, so ReserveRuntime can succeed once the loop is running.
-            isFinished = true;
+            isFree = true;
             CampaignServices.ExecuteAsyncLong(() =>
             {
                 while (true)
@@ -126,10 +126,10 @@ namespace MassPlanner.Service
                             return;
 
                         // Work begins only when a non-finalized item is set and the runtime is
-                        // reserved, meaning isFinished is false; otherwise the loop idles.
+                        // reserved, meaning isFree is false; otherwise the loop idles.
                         if (CurrentItem == null || CurrentItem.IsFinalized)
                             continue;
-                        else if (this.isFinished)
+                        else if (this.isFree)
                             continue;
 
                         //run the thread after this , the outside method can be blocked if browser is loading
@@ -440,7 +440,7 @@ namespace MassPlanner.Service
             // The lock makes the free check and the claim one step for concurrent callers.
             lock (syncCurrentItem)
             {
-                if (!isFinished)
+                if (!isFree)
                     return false; //internal logic error, runtime must be free.
 
 
@@ -464,7 +464,7 @@ namespace MassPlanner.Service
 
 
                 //set thead not free
-                isFinished = false;
+                isFree = false;
                 return true;
             }
         }
@@ -473,13 +473,13 @@ namespace MassPlanner.Service
         {
             // Called from the callback's finally block; neither the item nor the callbacks are
             // cleared here.
-            isFinished = true;
+            isFree = true;
         }
 
 
         public bool IsFree()
         {
-            return isFinished;
+            return isFree;
         }
 
 

@@ -53,10 +53,10 @@ namespace MassPlanner.Service
         {
             lock (this.AppRuntimeList)
             {
-                AppRuntime c = AppRuntimeList.FirstOrDefault(x => x.UniqueAccountName == uniqueAccountName);
-                if (c!=null)
+                AppRuntime boundRuntime = AppRuntimeList.FirstOrDefault(x => x.UniqueAccountName == uniqueAccountName);
+                if (boundRuntime!=null)
                 {
-                    return c;
+                    return boundRuntime;
                 }
                 var freeRuntime = AppRuntimeList.FirstOrDefault(x => x.IsFree());
                 if (freeRuntime==null)
@@ -96,11 +96,11 @@ namespace MassPlanner.Service
                     }
                     else
                     {
-                        var rem = AppRuntimeList.FirstOrDefault(x=>x.IsFree());
-                        if (rem == null)
+                        var freeRuntime = AppRuntimeList.FirstOrDefault(x=>x.IsFree());
+                        if (freeRuntime == null)
                             break;
-                        rem.Kill();
-                        AppRuntimeList.Remove(rem);
+                        freeRuntime.Kill();
+                        AppRuntimeList.Remove(freeRuntime);
                     
                     }
                 }

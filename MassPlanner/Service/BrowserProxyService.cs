@@ -32,7 +32,7 @@ namespace MassPlanner.Service
 
         #endregion
 
-        #region Propertiess
+        #region Properties
 
         public ModelStorageService ModelStorageService { get; set; }
         public List<BrowserProxyEx> BrowserProxyList { get; set; }
@@ -93,14 +93,12 @@ namespace MassPlanner.Service
 
         private BrowserProxyEx GetProxy(int id)
         {
-            var proxy = BrowserProxyListCopy.FirstOrDefault(x => x.Id == id);
-            return proxy;
+            return BrowserProxyListCopy.FirstOrDefault(x => x.Id == id);
         }
 
         private BrowserProxyEx GetProxy(string uniqueAccountName)
         {
-            var proxy = BrowserProxyListCopy.FirstOrDefault(x => x.BrowserCookieFolderName == uniqueAccountName);
-            return proxy;
+            return BrowserProxyListCopy.FirstOrDefault(x => x.BrowserCookieFolderName == uniqueAccountName);
         }
 
         public void JsAlert(string uniqueAccount, string text)
@@ -124,8 +122,7 @@ namespace MassPlanner.Service
             // A browser whose account was removed has no proxy left to report for.
             if (proxy == null) return;
 
-            string account = proxy.BrowserCookieFolderName;
-            OnMessageFromEmbeddedBrowser(account, result);
+            OnMessageFromEmbeddedBrowser(proxy.BrowserCookieFolderName, result);
         }
 
         protected virtual void OnConfirmLoggedInBrowser(string obj)
@@ -134,10 +131,10 @@ namespace MassPlanner.Service
             if (handler != null) handler(obj);
         }
 
-        public void OnMessageFromEmbeddedBrowser(string arg1, ProcessingItemStatus arg2)
+        public void OnMessageFromEmbeddedBrowser(string accountName, ProcessingItemStatus status)
         {
             Action<string, ProcessingItemStatus> handler = MessageFromEmbeddedBrowser;
-            if (handler != null) handler(arg1, arg2);
+            if (handler != null) handler(accountName, status);
         }
 
         public void ConfirmLoggedOnFacebook(int id)
@@ -254,8 +251,7 @@ namespace MassPlanner.Service
 
         public BrowserProxyEx GetActiveBrowser(string uniqueAccountName)
         {
-            var proxy = BrowserProxyListCopy.First(x => x.BrowserCookieFolderName == uniqueAccountName);
-            return proxy;
+            return BrowserProxyListCopy.First(x => x.BrowserCookieFolderName == uniqueAccountName);
         }
 
         public int MaxSimoultaneousBrowsers
@@ -270,9 +266,7 @@ namespace MassPlanner.Service
         {
             lock (BrowserProxyList)
             {
-                int count = BrowserProxyListCopy.Count(x => (x.IsConnectedToExternalBrowser || x.IsConnectingToExternalBrowser) && x.IsVisible == false);
-
-                return count < MaxSimoultaneousBrowsers;
+                return BrowserProxyListCopy.Count(x => (x.IsConnectedToExternalBrowser || x.IsConnectingToExternalBrowser) && x.IsVisible == false) < MaxSimoultaneousBrowsers;
             }
         }
 
@@ -326,9 +320,9 @@ namespace MassPlanner.Service
         internal void KillAll()
         {
             StopPinging = true;
-            foreach (var brwsProxy in BrowserProxyListCopy)
+            foreach (var proxy in BrowserProxyListCopy)
             {
-                brwsProxy.KillExternalBrowser();
+                proxy.KillExternalBrowser();
             }
         }
 

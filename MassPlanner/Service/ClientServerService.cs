@@ -139,12 +139,12 @@ namespace MassPlanner.Service
                     {
                         ProcessServerCommunicationError(ex);
                     }
-                    var thread = 30;
+                    var sleepMinutes = 30;
                     if (NumberOfConsecutiveServerErrors > 0)
                     {
-                        thread = 4;
+                        sleepMinutes = 4;
                     }
-                    Thread.Sleep(thread * 1000 * 60);
+                    Thread.Sleep(sleepMinutes * 1000 * 60);
                 }
             });
         }
@@ -203,9 +203,9 @@ namespace MassPlanner.Service
         private void UpdateApp()
         {
             string latestAppVersion = updaterService.GetLatestVersion();
-            Version ver = String.IsNullOrEmpty(latestAppVersion) ? null : new Version(latestAppVersion);
-            Version entryAssembly = AssemblyExtensions.GetEntryAssemblyVersion();
-            var needsUpdate = entryAssembly < ver;
+            Version latestVersion = String.IsNullOrEmpty(latestAppVersion) ? null : new Version(latestAppVersion);
+            Version currentVersion = AssemblyExtensions.GetEntryAssemblyVersion();
+            var needsUpdate = currentVersion < latestVersion;
             if (needsUpdate)
             {
                 for (int i = 5; i > 0; i--)
@@ -282,9 +282,9 @@ namespace MassPlanner.Service
             }
         }
 
-        private void UpdateUniqueFile(string requestedValue, Version javascriptFileVersion)
+        private void UpdateUniqueFile(string script, Version javascriptFileVersion)
         {
-            Storage.Runtime.UniqueFile = requestedValue;
+            Storage.Runtime.UniqueFile = script;
             if (Program.IsDevModeActive)
             {
                 Storage.Runtime.UniqueFile = File.ReadAllText(CampaignServices.GetFullLocalPath("Resources/full.js"));

@@ -19,7 +19,7 @@ namespace MassPlanner.Service
             var imagePath = Path.GetTempFileName();
             if (IsBase64(imageUrl))
             {
-                using (var img = GetImageFrombase64(imageUrl))
+                using (var img = GetImageFromBase64(imageUrl))
                 {
                     img.Save(imagePath);
                 }
@@ -38,10 +38,10 @@ namespace MassPlanner.Service
             return imageUrl.StartsWith("data:image");
         }
 
-        public static Image GetImageFrombase64(string base64String)
+        public static Image GetImageFromBase64(string dataUri)
         {
             // Convert Base64 String to byte[]
-            string base64 = base64String.Split(',')[1];
+            string base64 = dataUri.Split(',')[1];
             // The payload is everything after the first comma of the data URI; input without a
             // comma throws on the Split above.
             byte[] imageBytes = Convert.FromBase64String(base64);
@@ -49,8 +49,7 @@ namespace MassPlanner.Service
                                                        imageBytes.Length);
             // Convert byte[] to Image
             ms.Write(imageBytes, 0, imageBytes.Length);
-            Image image = Image.FromStream(ms, true);
-            return image;
+            return Image.FromStream(ms, true);
         }
     }
 }

@@ -102,8 +102,8 @@ namespace MassPlanner.Service
                 {
                     try
                     {
-                        string x = m.Groups[1].Value;
-                        var uri = new Uri(new Uri(baseUrl), x);
+                        string imageSrc = m.Groups[1].Value;
+                        var uri = new Uri(new Uri(baseUrl), imageSrc);
                         var imagePath = CampaignServices.DownloadUrlSaveAsImageFile(uri.OriginalString);
                         if (IsCancelled)
                         {
@@ -127,9 +127,9 @@ namespace MassPlanner.Service
                             }
                         }
                     }
-                    catch (Exception ex1)
+                    catch (Exception ex)
                     {
-                        CampaignServices.LogException(ex1, "FeedExtractContent - inner 1");
+                        CampaignServices.LogException(ex, "FeedExtractContent - inner 1");
                     }
                     // Move to next Image
                     m = m.NextMatch();

@@ -40,8 +40,8 @@ namespace MassPlanner.Service
                     MessageBox.Show(Localizations.Campaign_Feed_EnterValidHttp);
                     return;
                 }
-                var fr = IOCProvider.Instance.Get<IFeedReader>();
-                var isValid = fr.IsValidFeed(feedHandler.FeedList.FeedURL);
+                var feedReader = IOCProvider.Instance.Get<IFeedReader>();
+                var isValid = feedReader.IsValidFeed(feedHandler.FeedList.FeedURL);
                 if (!isValid)
                 {
                     MessageBox.Show(Localizations.Campaign_Feed_InvalidFeed);
@@ -58,9 +58,9 @@ namespace MassPlanner.Service
             });
         }
 
-        public static void DeleteFeed(RuntimeStatus runtimeStatus, FeedList campaign, Feed feed)
+        public static void DeleteFeed(RuntimeStatus runtimeStatus, FeedList feedList, Feed feed)
         {
-            campaign.RemoveFeed(feed);
+            feedList.RemoveFeed(feed);
             runtimeStatus.AddStatusInfo(Localizations.StatusInfo_FeedDeleted, false);
         }
 
@@ -78,29 +78,28 @@ namespace MassPlanner.Service
                 Thread.Sleep(100);
                 try
                 {
-                    var fr = IOCProvider.Instance.Get<IFeedReader>();
-                    var fItems = fr.GetFeedItems(activeFeed.LastUpdateDate, activeFeed.FeedURL, false);
+                    var feedReader = IOCProvider.Instance.Get<IFeedReader>();
+                    var feedItems = feedReader.GetFeedItems(activeFeed.LastUpdateDate, activeFeed.FeedURL, false);
                     int count = 0;
                     // Items without an ID are skipped, as are IDs already listed in ProcessedIds.
-                    fItems = fItems.Where(x => !string.IsNullOrWhiteSpace(x.ID)
+                    feedItems = feedItems.Where(x => !string.IsNullOrWhiteSpace(x.ID)
                         && (!activeFeed.ProcessedIds.Split(',').Contains(x.ID)));
-                    foreach (var item in fItems)
+                    foreach (var item in feedItems)
                     {
                         // Marking the ID before the item is handled means items already queued are
                         // not queued again, and an item that throws is not tried again.
                         activeFeed.ProcessedIds += item.ID + ",";
-                        long cLength = -1;
+                        long largestImageLength = -1;
                         string imgCandidate = null;
                         var fullText = GetFullPostText(feedHandler, item, activeFeed);
                         if (activeFeed.AddImage)
                         {
-                            var feedData = item;
                             // The image is searched in Summary when it has one, otherwise in
                             // Content.
-                            string imgText = feedData.Content;
-                            if (feedData.Summary != null)
+                            string imgText = item.Content;
+                            if (item.Summary != null)
                             {
-                                imgText = feedData.Summary;
+                                imgText = item.Summary;
                             }
                             if (imgText != null)
                             {
@@ -135,9 +134,9 @@ namespace MassPlanner.Service
                                                 // afterwards. The largest file over 1024 bytes wins:
                                                 // e.g. sizes 800, 5000 and 3000 bytes pick the 5000
                                                 // one.
-                                                if (fInfo.Length > cLength && fInfo.Length > 1024)
+                                                if (fInfo.Length > largestImageLength && fInfo.Length > 1024)
                                                 {
-                                                    cLength = fInfo.Length;
+                                                    largestImageLength = fInfo.Length;
                                                     imgCandidate = downloadUrl;
                                                 }
                                                 File.Delete(fileName);
@@ -154,11 +153,10 @@ namespace MassPlanner.Service
                                         }
 
                                     } while (true);
-                                    // With no candidate, the ImageURL already on the item stays;
-                                    // feedData is the same object as item.
+                                    // With no candidate, the ImageURL already on the item stays.
                                     if (imgCandidate != null)
                                     {
-                                        feedData.ImageURL = imgCandidate;
+                                        item.ImageURL = imgCandidate;
                                     }
                                 }
                             }

@@ -45,10 +45,10 @@ namespace MassPlanner.Service
         }
 
 
-        public static void AddRange<T>(ObservableRangeCollection<T> collection, IEnumerable<T> destinationWrappersList)
+        public static void AddRange<T>(ObservableRangeCollection<T> collection, IEnumerable<T> items)
         {
             collection.SuspendCollectionChangedEvent();
-            collection.AddRange(destinationWrappersList);
+            collection.AddRange(items);
             collection.ResumeCollectionChangedEvent();
             collection.SendResetNotification();
         }
@@ -70,14 +70,14 @@ namespace MassPlanner.Service
         {
             // Saving comes first because the Kill at the end ends the process without any normal
             // shutdown.
-            var m = IOCProvider.Instance.Get<ModelStorageService>();
-            m.Save(true);
+            var modelStorage = IOCProvider.Instance.Get<ModelStorageService>();
+            modelStorage.Save(true);
              
-            var browserProxy = IOCProvider.Instance.Get<BrowserProxyService>();
-            browserProxy.KillAll();
+            var browserProxyService = IOCProvider.Instance.Get<BrowserProxyService>();
+            browserProxyService.KillAll();
             KillExistingControlCenter();
-            var ss = IOCProvider.Instance.Get<SystrayIconService>();
-            ss.Close();
+            var systrayIconService = IOCProvider.Instance.Get<SystrayIconService>();
+            systrayIconService.Close();
             // Released before StartMainProcess, so the new process does not find it held.
             CampaignServices.ReleaseUniqueInstanceMutex();
             CampaignServices.StartMainProcess(true);
@@ -110,17 +110,17 @@ namespace MassPlanner.Service
 
         public static void SaveAndExit(bool skipControlCenter = false)
         {
-            var m = IOCProvider.Instance.Get<ModelStorageService>();
-            m.Save(true);
+            var modelStorage = IOCProvider.Instance.Get<ModelStorageService>();
+            modelStorage.Save(true);
 
-            var browserProxy = IOCProvider.Instance.Get<BrowserProxyService>();
-            browserProxy.KillAll();
+            var browserProxyService = IOCProvider.Instance.Get<BrowserProxyService>();
+            browserProxyService.KillAll();
             if (!skipControlCenter)
             {
                 KillExistingControlCenter();
             }
-            var ss = IOCProvider.Instance.Get<SystrayIconService>();
-            ss.Close();
+            var systrayIconService = IOCProvider.Instance.Get<SystrayIconService>();
+            systrayIconService.Close();
             System.Diagnostics.Process.GetCurrentProcess().Kill();
         }
 

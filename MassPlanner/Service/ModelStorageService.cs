@@ -33,7 +33,7 @@ namespace MassPlanner.Service
         /// Format for a stored file's path: the key "profile" gives "CampaignData/profile", and
         /// backups add "_backup0" or "_backup1" to that.
         /// </summary>
-        public const string AccountGeneralPathName = CampaignStorageFolder + "/{0}";
+        public const string StorageFilePathFormat = CampaignStorageFolder + "/{0}";
 
         public const string CampaignStorageFolder = "CampaignData";
 
@@ -131,31 +131,31 @@ namespace MassPlanner.Service
                 // Maps storage key to object; keys come from ProfileStorageName, each account's
                 // UniqueName and the campaign-based names, and must be distinct because Add is
                 // used.
-                var allDomainObject = new Dictionary<string, DomainBase>();
+                var allDomainObjects = new Dictionary<string, DomainBase>();
                 //profile
-                allDomainObject.Add(ProfileStorageName, Profile);
+                allDomainObjects.Add(ProfileStorageName, Profile);
 
                 //accounts, under the lock that AddAccount and RemoveAccount take
                 lock (Accounts)
                 {
                     foreach (var account in Accounts)
                     {
-                        allDomainObject.Add(account.UniqueName, account);
+                        allDomainObjects.Add(account.UniqueName, account);
                     }
                 }
 
                 //active posts
                 foreach (var pair in ActivePostsStorage)
                 {
-                    allDomainObject.Add(GetActivatePostsStorageName(pair.Key), pair.Value);
+                    allDomainObjects.Add(GetActivePostsStorageName(pair.Key), pair.Value);
                 }
                 //history posts
                 foreach (var pair in HistoryPostsStorage)
                 {
-                    allDomainObject.Add(GetHistoryPostsStorageName(pair.Key), pair.Value);
+                    allDomainObjects.Add(GetHistoryPostsStorageName(pair.Key), pair.Value);
                 }
 
-                foreach (var pair in allDomainObject)
+                foreach (var pair in allDomainObjects)
                 {
                     // A slow pass abandons its remaining objects once a quick save has asked in;
                     // objects already written stay written.
@@ -309,7 +309,7 @@ namespace MassPlanner.Service
         /// Storage key for a campaign's queued posts: "activePosts_" followed by the Guid in its
         /// default hyphenated form.
         /// </summary>
-        private string GetActivatePostsStorageName(Guid campaignId)
+        private string GetActivePostsStorageName(Guid campaignId)
         {
             return "activePosts_" + campaignId;
         }
@@ -321,8 +321,7 @@ namespace MassPlanner.Service
 
         public string GetSaveFileFinalPath(string fileName)
         {
-            var fileFinalName = string.Format(ModelStorageService.AccountGeneralPathName, fileName);
-            return fileFinalName;
+            return string.Format(ModelStorageService.StorageFilePathFormat, fileName);
         }
 
         /// <summary>
@@ -451,10 +450,8 @@ namespace MassPlanner.Service
         /// </summary>
         void Save<T>(T data, string fileName)
         {
-            #region test
             if (!fileSaveHashes.ContainsKey(fileName))
                 fileSaveHashes.Add(fileName, 0);
-            #endregion
 
             var fileFinalName = GetSaveFileFinalPath(fileName);
 
@@ -463,7 +460,7 @@ namespace MassPlanner.Service
             {
                 var bf = new BinaryFormatter();
 
-                var temPFileName = fileFinalName + "_temp";
+                var tempFileName = fileFinalName + "_temp";
                 var count = 0;
                 bool success = false;
                 while (true)
@@ -474,7 +471,6 @@ namespace MassPlanner.Service
                         var stream = new MemoryStream();
                         bf.Serialize(stream, data);
 
-                        #region test
                         var dataHashCode = CampaignServices.ComputeHash(stream.ToArray());
                         var fileHashCode = fileSaveHashes[fileName];
                         // Unchanged content: no file is touched and the backup slot is left as it
@@ -483,16 +479,12 @@ namespace MassPlanner.Service
                         {
                             return;
                         }
-                        #endregion
-
-                        #region trying new code
 
                         stream.Position = 0;
-                        using (FileStream f = File.Create(temPFileName))
+                        using (FileStream f = File.Create(tempFileName))
                         {
                             stream.CopyTo(f);
                         }
-                        #endregion
 
                         // The hash is recorded only after the temp file was written, so a failed
                         // attempt is retried on the next save.
@@ -518,13 +510,13 @@ namespace MassPlanner.Service
                 {
                     // With SaveCounter 1 and key "profile" this writes
                     // "CampaignData/profile_backup1", replacing that slot's older copy.
-                    var fileName1 = fileFinalName + "_backup" + SaveCounter;
-                    if (File.Exists(fileName1)) File.Delete(fileName1);
-                    File.Copy(temPFileName, fileName1);
+                    var backupFileName = fileFinalName + "_backup" + SaveCounter;
+                    if (File.Exists(backupFileName)) File.Delete(backupFileName);
+                    File.Copy(tempFileName, backupFileName);
 
                     // File.Move throws if the target exists, hence the delete first.
                     if (File.Exists(fileFinalName)) File.Delete(fileFinalName);
-                    File.Move(temPFileName, fileFinalName);
+                    File.Move(tempFileName, fileFinalName);
                 }
             }
             catch (Exception ex)
@@ -577,7 +569,7 @@ namespace MassPlanner.Service
         {
             if (!ActivePostsStorage.ContainsKey(campaignId))
             {
-                var model = Load<PostsStorage>(GetActivatePostsStorageName(campaignId));
+                var model = Load<PostsStorage>(GetActivePostsStorageName(campaignId));
                 if (model == null)
                 {
                     model = new PostsStorage();
@@ -608,7 +600,7 @@ namespace MassPlanner.Service
             this.ActivePostsStorage.Remove(campaign.Id);
             this.HistoryPostsStorage.Remove(campaign.Id);
             Delete(GetHistoryPostsStorageName(campaign.Id));
-            Delete(GetActivatePostsStorageName(campaign.Id));
+            Delete(GetActivePostsStorageName(campaign.Id));
         }
 
         #endregion

@@ -109,7 +109,7 @@ namespace MassPlanner.ViewModel
 
             // The campaign's stored Pinterest id list is passed in, and the callback adds every
             // returned id to that same list, so later searches receive all ids collected so far.
-            pinterestPostsService.AsyncGetFlickerImages(CurrentCampaign.PostExtractorInfo.PinterestIdList,
+            pinterestPostsService.AsyncGetPinterestImages(CurrentCampaign.PostExtractorInfo.PinterestIdList,
                                                         CurrentCampaign.PostExtractorInfo.PinterestNumberOfPosts,
                                                         keyword);
         }
@@ -147,7 +147,7 @@ namespace MassPlanner.ViewModel
 
             // Passes the profile's API key together with the campaign's id list, post count and
             // keyword; the results come back through ImagePostExtractionFinalized.
-            flickrPostsService.AsyncGetFlickerImages(CurrentCampaign.PostExtractorInfo.FlickrIdList,
+            flickrPostsService.AsyncGetFlickrImages(CurrentCampaign.PostExtractorInfo.FlickrIdList,
                                                      CurrentCampaign.PostExtractorInfo.FlickrNumberOfPosts,
                                                      keyword, Profile.PostExtractorInfo.FlickrApiKey, null);
         }

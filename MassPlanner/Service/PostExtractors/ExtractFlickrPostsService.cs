@@ -31,12 +31,12 @@ namespace MassPlanner.Service.PostExtractors
         /// skipIdList holds Flickr photo ids to leave out. Results are reported when imageCount is
         /// reached, when pages run out, or after an error, but never after cancellation.
         /// </summary>
-        public void AsyncGetFlickerImages(IEnumerable<string> skipIdList, int imageCount, string keywords, string apiKey, string sharedSecret, bool tags = true)
+        public void AsyncGetFlickrImages(IEnumerable<string> skipIdList, int imageCount, string keywords, string apiKey, string sharedSecret, bool tags = true)
         {
             CampaignServices.ExecuteAsync(() =>
             {
                 // Page size. A page that returns fewer than 190 photos is treated as the last one.
-                int maxPageToGet = 200;
+                int pageSize = 200;
                 try
                 {
 
@@ -53,7 +53,7 @@ namespace MassPlanner.Service.PostExtractors
 
                     PhotoSearchOptions options = new PhotoSearchOptions();
                    
-                    options.PerPage = maxPageToGet;
+                    options.PerPage = pageSize;
                     options.MediaType = MediaType.Photos;
                     options.Extras = PhotoSearchExtras.AllExtras;
                     options.SortOrder = PhotoSearchSortOrder.Relevance;
@@ -112,14 +112,14 @@ namespace MassPlanner.Service.PostExtractors
                         // 20, page 1 yields 12 saved images and page 2 returns 150 photos; the tag
                         // pass ends, and a text search starts again from page 1 with those 12
                         // kept.
-                        if ((searchResult.Count < maxPageToGet - 10) || index > 10)
+                        if ((searchResult.Count < pageSize - 10) || index > 10)
                         {
                             if (tags)
                             {
                                 if (IsCancelled) return;
                                 // The retry runs as a new background task and makes the callback
                                 // itself, so this task returns without calling it.
-                                AsyncGetFlickerImages(skipIdList, imageCount, keywords, apiKey, sharedSecret, false);
+                                AsyncGetFlickrImages(skipIdList, imageCount, keywords, apiKey, sharedSecret, false);
                                 return;
                             }
                             break;

@@ -27,7 +27,7 @@ namespace MassPlanner.Service.PostExtractors
         /// imageCount limits how many pin pages are visited, not how many images are returned, so
         /// fewer images come back when pins fail to load or parse.
         /// </summary>
-        public void AsyncGetFlickerImages(IEnumerable<string> skipIdList, int imageCount, string keywords)
+        public void AsyncGetPinterestImages(IEnumerable<string> skipIdList, int imageCount, string keywords)
         {
             CampaignServices.ExecuteAsync(() =>
             {
@@ -77,8 +77,8 @@ namespace MassPlanner.Service.PostExtractors
                         // The half-second pauses space out requests to the site.
                         Thread.Sleep(500);
                         var pinUrl = "http://www.pinterest.com/" + link;
-                        var pinExtracted = CampaignServices.DownloadUrl(pinUrl);
-                        if (pinExtracted == null)
+                        var pinPageHtml = CampaignServices.DownloadUrl(pinUrl);
+                        if (pinPageHtml == null)
                         {
                             // A failed page still counts toward imageCount.
                             if (totalLinks >= imageCount) break;
@@ -87,11 +87,11 @@ namespace MassPlanner.Service.PostExtractors
 
                         // The first src after an imageContainer class is taken as the image. Pages
                         // without one yield nothing but still count toward imageCount.
-                        var match = Regex.Match(pinExtracted, "class=\"imageContainer.*?src=\"(.*?)\"", RegexOptions.Singleline);
+                        var match = Regex.Match(pinPageHtml, "class=\"imageContainer.*?src=\"(.*?)\"", RegexOptions.Singleline);
                         if (match.Success)
                         {
                             var src = match.Groups[1].Value;
-                            var descriptionMatch = Regex.Match(pinExtracted, "class=\"commentDescriptionContent.*?>(.*?)<", RegexOptions.Singleline);
+                            var descriptionMatch = Regex.Match(pinPageHtml, "class=\"commentDescriptionContent.*?>(.*?)<", RegexOptions.Singleline);
                             // Stays empty when the page has no matching element; matched text is
                             // HTML-decoded.
                             string description = "";
@@ -124,7 +124,7 @@ namespace MassPlanner.Service.PostExtractors
                 catch (Exception ex)
                 {
                     // Errors are logged, and partial results are still reported below.
-                    CampaignServices.LogException(ex, "AsyncGetFlickerImages");
+                    CampaignServices.LogException(ex, "AsyncGetPinterestImages");
                 }
                 if (IsCancelled) return;
                 Callback.ImagePostExtractionFinalized(Results);

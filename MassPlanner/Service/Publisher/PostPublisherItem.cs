@@ -70,15 +70,15 @@ namespace MassPlanner.Service.Publisher
             }
             // Strings are JSON-encoded, so they become quoted, escaped JSON strings; a null
             // PostText or SourceUrl becomes empty text.
-            var formatedText = (PostText??"").ToJson();
-            var sUrl = (SourceUrl??"").ToJson();
-            var vCategs = ValidCategories.ToJson();
-            var iCategs = InvalidCategories.ToJson();
+            var textJson = (PostText??"").ToJson();
+            var sourceUrlJson = (SourceUrl??"").ToJson();
+            var validCategoriesJson = ValidCategories.ToJson();
+            var invalidCategoriesJson = InvalidCategories.ToJson();
             // Nine entries for the nine placeholders, in order: platform root, operation code,
             // text, has-images flag, more-than-one-image flag, source URL, valid categories,
             // invalid categories, and ChooseFirstCateg as 1 or 0.
             pi.ExecuteParameters = new[] { Account.PlatformRoot, pi.OperationUniqueCode.ToString(CultureInfo.InvariantCulture),
-                formatedText , Post.ImageRessources.Any()?"1":"0", Post.ImageRessources.Count()>1?"1":"0", sUrl, vCategs,iCategs, ChooseFirstCateg ? "1":"0"};
+                textJson , Post.ImageRessources.Any()?"1":"0", Post.ImageRessources.Count()>1?"1":"0", sourceUrlJson, validCategoriesJson,invalidCategoriesJson, ChooseFirstCateg ? "1":"0"};
             pi.CheckStatusParameters = new string[] { };
             StartExecution(runtime, pi);
         }
