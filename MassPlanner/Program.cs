@@ -98,7 +98,7 @@ namespace MassPlanner
             // watchdog can start.
             StartControlCenter();
 
-            topViewModel.StorageFrontsSyncronization();
+            topViewModel.SynchronizeLoadedStorage();
 
             InitSystrayIconService(systrayIconService);
 

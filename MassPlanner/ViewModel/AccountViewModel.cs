@@ -98,7 +98,7 @@ namespace MassPlanner.ViewModel
             if (Account.AccountStatus == AccountStatus.NoInternetConnection)
             {
                 //Check if you have waited enough to retry
-                if ((CampaignServices.LocalDateTime - Account.GetTimeStorage("TimeStorageConstantTempInternet")).TotalSeconds >= 30)
+                if ((CampaignServices.LocalDateTime - Account.GetTimeStorage(Account.TimeStorageConstantTempInternet)).TotalSeconds >= 30)
                 {
                     Account.RestoreStatus();
                 }
@@ -142,7 +142,7 @@ namespace MassPlanner.ViewModel
             // ScheduleGroupSyncOperation moves this stamp forward before it queues anything, so
             // the steps that follow do not queue duplicate syncs.
             if (Account.ValidAccount() && CampaignServices.LocalDateTime >=
-                Account.GetTimeStorage("TimeStorageConstantGroupSync"))
+                Account.GetTimeStorage(Account.TimeStorageConstantGroupSync))
             {
                 //Schedule list of groups and pages syncing
                 ScheduleGroupSyncOperation();
@@ -157,7 +157,7 @@ namespace MassPlanner.ViewModel
         /// </summary>
         public void ForceSyncAccount()
         {
-            Account.SetTimeStorage("TimeStorageConstantGroupSync", CampaignServices.LocalDateTime);
+            Account.SetTimeStorage(Account.TimeStorageConstantGroupSync, CampaignServices.LocalDateTime);
         }
                 
         /// <summary>
@@ -167,7 +167,7 @@ namespace MassPlanner.ViewModel
         private void ScheduleGroupSyncOperation()
         {
             //Make sure it doesn't execute again for atleast an hour
-            Account.SetTimeStorage("TimeStorageConstantGroupSync", CampaignServices.LocalDateTime.AddMinutes(rnd.Next(180, 240)));
+            Account.SetTimeStorage(Account.TimeStorageConstantGroupSync, CampaignServices.LocalDateTime.AddMinutes(rnd.Next(180, 240)));
 
             if (!Account.HasGroups)
             {
@@ -224,9 +224,7 @@ namespace MassPlanner.ViewModel
 
             // finished fills both of the last two callback slots, so one handler covers every
             // outcome.
-            var syncItemGroups = new SyncGroupsPublisherItem(Account, started, finished, finished);
-
-            this.Publisher.ScheduleConnectedItem(syncItemGroups);
+            this.Publisher.ScheduleConnectedItem(new SyncGroupsPublisherItem(Account, started, finished, finished));
         }
 
         /// <summary>
@@ -296,9 +294,7 @@ namespace MassPlanner.ViewModel
                 }
             };
 
-            var syncItemPages = new SyncPagesPublisherItem(Account, started, finished, finished);
-
-            this.Publisher.ScheduleConnectedItem(syncItemPages);
+            this.Publisher.ScheduleConnectedItem(new SyncPagesPublisherItem(Account, started, finished, finished));
         }
                 
         /// <summary>
@@ -326,7 +322,7 @@ namespace MassPlanner.ViewModel
             this.Publisher.Schedule(itemLogin);
         }
 
-        private void ScheduleLoginOperation_Started(ProcessingItem arg1, PublisherItem item)
+        private void ScheduleLoginOperation_Started(ProcessingItem pi, PublisherItem item)
         {
             var loginItem = item as LoginPublisherItem;
             Runtime.AddStatusItem(string.Format(Localizations.StatusInfo_LoginOperation, loginItem.Account.Name), accountItem: loginItem.Account);

@@ -47,13 +47,13 @@ namespace MassPlanner.ViewModel
 
         #endregion
 
-        RelayCommand _addFeedPostCommand;
+        RelayCommand _addFeedCommand;
         public RelayCommand AddFeedCommand
         {
             get
             {
-                return _addFeedPostCommand ??
-                       (_addFeedPostCommand = new RelayCommand(AddFeed));
+                return _addFeedCommand ??
+                       (_addFeedCommand = new RelayCommand(AddFeed));
             }
         }
         /// <summary>
@@ -431,8 +431,7 @@ namespace MassPlanner.ViewModel
         /// </summary>
         void AddNewEditPostScheduling(Post post)
         {
-            var schItem = post.AddNewPublishingItem();
-            OpenEditSchedulingItem(schItem);
+            OpenEditSchedulingItem(post.AddNewPublishingItem());
             Runtime.AddStatusInfo(Localizations.StatusInfo_AddPublishingItem);
         }
 
@@ -620,20 +619,20 @@ namespace MassPlanner.ViewModel
             }
         }
 
-        RelayCommand<Post> _checkSpinSintaxCommand;
-        public RelayCommand<Post> CheckSpinSintaxCommand
+        RelayCommand<Post> _checkSpinSyntaxCommand;
+        public RelayCommand<Post> CheckSpinSyntaxCommand
         {
             get
             {
-                return _checkSpinSintaxCommand ??
-                       (_checkSpinSintaxCommand = new RelayCommand<Post>(CheckSpinSintax));
+                return _checkSpinSyntaxCommand ??
+                       (_checkSpinSyntaxCommand = new RelayCommand<Post>(CheckSpinSyntax));
             }
         }
         /// <summary>
         /// RandomSpinText both checks the syntax and produces one random variant; only that single
         /// variant is shown when the syntax is valid.
         /// </summary>
-        private void CheckSpinSintax(Post post)
+        private void CheckSpinSyntax(Post post)
         {
             var check = CampaignServices.RandomSpinText(post.Text);
 
@@ -735,35 +734,35 @@ namespace MassPlanner.ViewModel
             this.Navigation.DisplayEditPostsPopup(false);
         }
 
-        RelayCommand _addMultipleTextPosFromFiletCommand;
-        public RelayCommand AddMultipleTextPosFromFileCommand
+        RelayCommand _addMultipleTextPostsFromFileCommand;
+        public RelayCommand AddMultipleTextPostsFromFileCommand
         {
             get
             {
-                return _addMultipleTextPosFromFiletCommand ??
-                       (_addMultipleTextPosFromFiletCommand = new RelayCommand(AddMultipleTeAddMultipleTextPosFromFile));
+                return _addMultipleTextPostsFromFileCommand ??
+                       (_addMultipleTextPostsFromFileCommand = new RelayCommand(AddMultipleTextPostsFromFile));
             }
         }
         /// <summary>
         /// Leftover staged posts are freed first, so only paragraphs from this file appear in the
         /// popup.
         /// </summary>
-        void AddMultipleTeAddMultipleTextPosFromFile()
+        void AddMultipleTextPostsFromFile()
         {
             CleanEditPost();
 
-            string fileContent = this.Navigation.DisplayGetMultipleTextPostsPopup();
+            string filePath = this.Navigation.DisplayGetMultipleTextPostsPopup();
             // A null result means no file was chosen, and the now empty staging list is left as it
             // is.
-            if (fileContent == null)
+            if (filePath == null)
                 return;
 
-            string[] paragraghs = CampaignServices.ExtractMultipleTextPostsFromFile(fileContent);
+            string[] paragraphs = CampaignServices.ExtractMultipleTextPostsFromFile(filePath);
             int count = 0;
-            int uniquePosts = 0;
+            int duplicatePosts = 0;
             // Only paragraphs the campaign reports as unique are staged; with 5 paragraphs of
             // which 2 already exist, count ends at 3.
-            foreach (var paragraph in paragraghs)
+            foreach (var paragraph in paragraphs)
             {
                 if (CurrentCampaign.IsUniqueTextPost(paragraph))
                 {
@@ -775,7 +774,7 @@ namespace MassPlanner.ViewModel
                 }
                 else
                 {
-                    uniquePosts++;
+                    duplicatePosts++;
                 }
             }
 

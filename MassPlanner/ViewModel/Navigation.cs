@@ -171,7 +171,7 @@ namespace MassPlanner.ViewModel
                        };
         }
 
-        private static OpenFileDialog BuildFTextFileDialog()
+        private static OpenFileDialog BuildTextFileDialog()
         {
             return new OpenFileDialog
             {
@@ -186,7 +186,7 @@ namespace MassPlanner.ViewModel
         /// </summary>
         public string DisplayGetMultipleTextPostsPopup()
         {
-            OpenFileDialog ofd = BuildFTextFileDialog();
+            OpenFileDialog ofd = BuildTextFileDialog();
             bool? result = ofd.ShowDialog();
             if (result.Value)
             {
@@ -262,10 +262,10 @@ namespace MassPlanner.ViewModel
 
         public void DisplayEditSchedulingItemPopup()
         {
-            CampaignEditSchedulingItemSettings cas = new CampaignEditSchedulingItemSettings(TopViewModel, this);
+            CampaignEditSchedulingItemSettings editSchedulingItemSettings = new CampaignEditSchedulingItemSettings(TopViewModel, this);
             // The posts popup may still be open beneath this one: it gets its place back afterwards.
             PopupContainer previousPopupWindow = popupWindow;
-            popupWindow = new PopupContainer(cas);
+            popupWindow = new PopupContainer(editSchedulingItemSettings);
             popupWindow.Width = 800;
             popupWindow.Height = 250;
             popupWindow.SetTitle(Localizations.CampaignEditSchedulingItemPopup_Title);

@@ -60,8 +60,7 @@ namespace MassPlanner.ViewModel
         {
             lock (sync)
             {
-                var queue = Queue.ToList();
-                return queue;
+                return Queue.ToList();
             }
         }
 

@@ -453,9 +453,9 @@ namespace MassPlanner.ViewModel
                 {
                     if (imageSource == null)
                     {
-                        var uridString = @"pack://application:,,,/Resources/Flags/" + CountryName + ".png";
-                        var imageuri = new Uri(uridString, UriKind.Absolute);
-                        imageSource = new System.Windows.Media.Imaging.BitmapImage(imageuri);
+                        var uriString = @"pack://application:,,,/Resources/Flags/" + CountryName + ".png";
+                        var imageUri = new Uri(uriString, UriKind.Absolute);
+                        imageSource = new System.Windows.Media.Imaging.BitmapImage(imageUri);
                         // Freezing makes the bitmap read-only, so WPF can share the cached image
                         // across threads; it is created once per CultureItem and reused on later
                         // reads.
@@ -1237,8 +1237,7 @@ namespace MassPlanner.ViewModel
         /// </summary>
         void SyncroniseDestinationListsAccounts()
         {
-            Profile profile = ModelStorage.Profile;
-            profile.SyncroniseDestinationLists(ModelStorage.Accounts.ToList());
+            Profile.SyncroniseDestinationLists(ModelStorage.Accounts.ToList());
         }
 
 
@@ -1543,7 +1542,7 @@ namespace MassPlanner.ViewModel
         /// account, or when every runtime for that account is free and not flagged with
         /// AllowConnectedItemInCaseOfSuccess.
         /// </summary>
-        void KillUnatachedInvisibleBrowsers()
+        void KillUnattachedInvisibleBrowsers()
         {
             var items = BrowserProxyService.BrowserProxyListCopy.Where(
                 x => !x.IsVisible && x.IsConnectedToExternalBrowser && x.IsInitialized && x.IsCreated);
@@ -1551,9 +1550,9 @@ namespace MassPlanner.ViewModel
             // orphan. For example, a browser whose cookie folder matches one busy runtime is kept,
             // and one whose only matching runtime is free is killed.
             var orphanItems = items.Where(x => AppRuntimePoolService.AppRuntimeList.All(y => (y.IsFree() && y.AllowConnectedItemInCaseOfSuccess==false) || y.UniqueAccountName!=x.BrowserCookieFolderName));
-            foreach (var orhan in orphanItems)
+            foreach (var orphan in orphanItems)
             {
-                orhan.KillExternalBrowser();
+                orphan.KillExternalBrowser();
             }   
 
         }
@@ -1594,7 +1593,7 @@ namespace MassPlanner.ViewModel
                     if (k > 4)
                     {
                         k = 0;
-                        KillUnatachedInvisibleBrowsers();
+                        KillUnattachedInvisibleBrowsers();
                     }
 
                     if (!Runtime.CanDoProcessing)
@@ -1615,9 +1614,8 @@ namespace MassPlanner.ViewModel
                     // zero for each pass.
                     foreach (AccountViewModel avm in AccountViewModelListCopy)
                     {
-                        AccountViewModel avmf = avm;
                         CampaignServices.SleepAfterIterations(i++, 10);
-                        avmf.ExecuteAccountManagerStep();
+                        avm.ExecuteAccountManagerStep();
                     }
                     i = 0;
                     // For each campaign, advances its scheduler and then passes each due item to
@@ -1639,9 +1637,8 @@ namespace MassPlanner.ViewModel
                     // scheduling pass above has queued new work.
                     foreach (AccountViewModel avm in AccountViewModelListCopy)
                     {
-                        AccountViewModel avmf = avm;
                         CampaignServices.SleepAfterIterations(i++, 10);
-                        avmf.Publisher.ExecuteSenderStep();
+                        avm.Publisher.ExecuteSenderStep();
                     }
                 }
             });
@@ -1718,7 +1715,7 @@ namespace MassPlanner.ViewModel
         /// wrapper through Notifications, then recomputes that wrapper's numbers. Afterwards it
         /// sets up destination list monitoring for every campaign.
         /// </summary>
-        public void StorageFrontsSyncronization()
+        public void SynchronizeLoadedStorage()
         {
 
             #region destination list
