@@ -65,16 +65,16 @@ namespace MassPlanner.View
         {
             // The selected wrapper is for either a group or a page, and each cast matches only one
             // of them, so at most one toggle runs per click.
-            var page = this.lvWrapped.SelectedItem as Domain.DestinationWrapper<Domain.Group>;
-            if (page != null)
-            {
-                page.IsSelected = !page.IsSelected;
-            }
-
-            var group = this.lvWrapped.SelectedItem as Domain.DestinationWrapper<Domain.Page>;
+            var group = this.lvWrapped.SelectedItem as Domain.DestinationWrapper<Domain.Group>;
             if (group != null)
             {
                 group.IsSelected = !group.IsSelected;
+            }
+
+            var page = this.lvWrapped.SelectedItem as Domain.DestinationWrapper<Domain.Page>;
+            if (page != null)
+            {
+                page.IsSelected = !page.IsSelected;
             }
 
             // Clearing the selection raises SelectionChanged again with a null item; both casts
@@ -132,10 +132,10 @@ namespace MassPlanner.View
         {
             // The selection is cleared only when the item is a destination-list wrapper, which
             // lets the same row be clicked again to toggle it back.
-            var page = this.lvDestLists.SelectedItem as Domain.CampaignDestinationListtWrapper;
-            if (page != null)
+            var destinationList = this.lvDestLists.SelectedItem as Domain.CampaignDestinationListtWrapper;
+            if (destinationList != null)
             {
-                page.IsSelected = !page.IsSelected;
+                destinationList.IsSelected = !destinationList.IsSelected;
                 this.lvDestLists.SelectedItem = null;
             }
         }

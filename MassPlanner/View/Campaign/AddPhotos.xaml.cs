@@ -46,7 +46,7 @@ namespace MassPlanner.View.Campaign
             // ItemsSource is given this instance directly, not bound, so assigning a new
             // collection to ResultFiles later would not update the list on screen.
             this.ResultFiles = new ObservableRangeCollection<ImageRes>();
-            ItemsControl.ItemsSource = this.ResultFiles;
+            resultFilesItemsControl.ItemsSource = this.ResultFiles;
 
             // Visibility is computed once here; changing PopupType afterwards does not show or
             // hide the panel.
@@ -74,7 +74,7 @@ namespace MassPlanner.View.Campaign
 
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e) // cancel button
+        private void CancelClick(object sender, RoutedEventArgs e)
         {
             // Cancel throws away everything collected before the popup closes.
             this.ResultFiles.Clear();
@@ -118,7 +118,7 @@ namespace MassPlanner.View.Campaign
                 e.Effects = DragDropEffects.None;
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void GetImagesFromUrlsClick(object sender, RoutedEventArgs e)
         {
             var input = this.urlTextBox.Text;
             if (string.IsNullOrWhiteSpace(input))
@@ -242,8 +242,7 @@ namespace MassPlanner.View.Campaign
         {
             // Each remove link's DataContext is its row's ImageRes, and that object is removed
             // from ResultFiles.
-            var img = (sender as System.Windows.Documents.Hyperlink).DataContext as ImageRes;
-            this.ResultFiles.Remove(img);
+            this.ResultFiles.Remove((sender as System.Windows.Documents.Hyperlink).DataContext as ImageRes);
         }
 
         public class ImageRes

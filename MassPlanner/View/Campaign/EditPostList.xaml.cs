@@ -54,7 +54,7 @@ namespace MassPlanner.View.Campaign
         /// Marking the request handled stops the surrounding ScrollViewer from jumping to an item
         /// when it is focused or selected.
         /// </summary>
-        private void ProjectListView_OnRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
+        private void EditPostListView_OnRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
         {
             e.Handled = true;
         }

@@ -35,7 +35,7 @@ namespace MassPlanner.View.Campaign
         /// Handling the request stops the list's ScrollViewer from jumping to the focused or
         /// selected post.
         /// </summary>
-        private void ProjectListView_OnRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
+        private void PostQueueListView_OnRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
         {
             e.Handled = true;
         }

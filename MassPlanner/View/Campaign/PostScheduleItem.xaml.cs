@@ -35,9 +35,7 @@ namespace MassPlanner.View.Campaign
             if (clickedItem == null)
                 return;
 
-            var top = IOCProvider.Instance.Get<TopViewModel>();
-
-            top.CampaignViewModel.OpenEditSchedulingItem(clickedItem);
+            IOCProvider.Instance.Get<TopViewModel>().CampaignViewModel.OpenEditSchedulingItem(clickedItem);
         }
     }
 }
