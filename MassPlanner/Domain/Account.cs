@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
-using MassPlanner.Domain.AccountEP;
+using MassPlanner.Domain.AccountEp;
 using MassPlanner.DTO.Services;
 using MassPlanner.Domain.Base;
 using MassPlanner.Properties;
@@ -401,12 +401,12 @@ namespace MassPlanner.Domain
 
         /// <summary>
         /// Merges the synced groups using Link equality. The counts and stats text are re-announced
-        /// only when SyncronizeLists reports new items.
+        /// only when SynchronizeLists reports new items.
         /// </summary>
         public void UpdateGroups(IEnumerable<Group> newGroups)
         {
             var comp = new GroupEqualityComparer();
-            var hasNewItems = LocalServices.SyncronizeLists(newGroups, this.GroupList, comp);
+            var hasNewItems = LocalServices.SynchronizeLists(newGroups, this.GroupList, comp);
             if (hasNewItems)
             {
                 RaisePropertyChanged("DestinationStatsText");
@@ -417,7 +417,7 @@ namespace MassPlanner.Domain
         public void UpdatePages(IEnumerable<Page> newPages)
         {
             var comp = new PageEqualityComparer();
-            var hasNewItems = LocalServices.SyncronizeLists(newPages, this.PageList, comp);
+            var hasNewItems = LocalServices.SynchronizeLists(newPages, this.PageList, comp);
             if (hasNewItems)
             {
                 RaisePropertyChanged("DestinationStatsText");
@@ -436,11 +436,11 @@ namespace MassPlanner.Domain
         /// </summary>
         public ObservableRangeCollection<DestinationWrapper<Group>> GetDestinationWrapperCollectionGroups(Guid id)
         {
-            if (!DestinationWrapperDictionaryPagesGroups.ContainsKey(id))
+            if (!DestinationWrapperDictionaryGroups.ContainsKey(id))
             {
-                DestinationWrapperDictionaryPagesGroups.Add(id, new ObservableRangeCollection<DestinationWrapper<Group>>());
+                DestinationWrapperDictionaryGroups.Add(id, new ObservableRangeCollection<DestinationWrapper<Group>>());
             }
-            return DestinationWrapperDictionaryPagesGroups[id];
+            return DestinationWrapperDictionaryGroups[id];
         }
 
         /// <summary>
@@ -448,12 +448,12 @@ namespace MassPlanner.Domain
         /// </summary>
         public void RemoveDestinationWrapperCollectionGroups(Guid id)
         {
-            if (!DestinationWrapperDictionaryPagesGroups.ContainsKey(id))
+            if (!DestinationWrapperDictionaryGroups.ContainsKey(id))
                 return;
-            DestinationWrapperDictionaryPagesGroups.Remove(id);
+            DestinationWrapperDictionaryGroups.Remove(id);
         }
 
-        public Dictionary<Guid, ObservableRangeCollection<DestinationWrapper<Group>>> DestinationWrapperDictionaryPagesGroups
+        public Dictionary<Guid, ObservableRangeCollection<DestinationWrapper<Group>>> DestinationWrapperDictionaryGroups
         {
             get
             {
@@ -468,11 +468,11 @@ namespace MassPlanner.Domain
 
         public ObservableRangeCollection<DestinationWrapper<Page>> GetDestinationWrapperCollectionPages(Guid id)
         {
-            if (!DestinationWrapperDictionaryPagesPages.ContainsKey(id))
+            if (!DestinationWrapperDictionaryPages.ContainsKey(id))
             {
-                DestinationWrapperDictionaryPagesPages.Add(id, new ObservableRangeCollection<DestinationWrapper<Page>>());
+                DestinationWrapperDictionaryPages.Add(id, new ObservableRangeCollection<DestinationWrapper<Page>>());
             }
-            return DestinationWrapperDictionaryPagesPages[id];
+            return DestinationWrapperDictionaryPages[id];
         }
 
         public ObservableRangeCollection<DestinationWrapper<Wall>> GetDestinationWrapperCollectionWalls(Guid id)
@@ -486,9 +486,9 @@ namespace MassPlanner.Domain
 
         public void RemoveDestinationWrapperCollectionPages(Guid id)
         {
-            if (!DestinationWrapperDictionaryPagesPages.ContainsKey(id))
+            if (!DestinationWrapperDictionaryPages.ContainsKey(id))
                 return;
-            DestinationWrapperDictionaryPagesPages.Remove(id);
+            DestinationWrapperDictionaryPages.Remove(id);
         }
 
         public void RemoveDestinationWrapperCollectionWalls(Guid id)
@@ -498,7 +498,7 @@ namespace MassPlanner.Domain
             DestinationWrapperDictionaryWalls.Remove(id);
         }
 
-        public Dictionary<Guid, ObservableRangeCollection<DestinationWrapper<Page>>> DestinationWrapperDictionaryPagesPages
+        public Dictionary<Guid, ObservableRangeCollection<DestinationWrapper<Page>>> DestinationWrapperDictionaryPages
         {
             get
             {
@@ -707,7 +707,7 @@ namespace MassPlanner.Domain
             // Only group and page wrappers are cleared; walls are never matched because
             // GetDestination searches only groups and pages. Wrappers are matched with == against
             // the account's own list item.
-            foreach (var item in DestinationWrapperDictionaryPagesGroups)
+            foreach (var item in DestinationWrapperDictionaryGroups)
             {
                 DestinationWrapper<Group> wrapper = item.Value.FirstOrDefault(x => x.WrappedElement == targetDest);
                 if (wrapper != null && wrapper.IsSelected)
@@ -716,7 +716,7 @@ namespace MassPlanner.Domain
                 }
             }
 
-            foreach (var item in DestinationWrapperDictionaryPagesPages)
+            foreach (var item in DestinationWrapperDictionaryPages)
             {
                 DestinationWrapper<Page> wrapper = item.Value.FirstOrDefault(x => x.WrappedElement == targetDest);
                 if (wrapper != null && wrapper.IsSelected)

@@ -469,7 +469,7 @@ namespace MassPlanner.Domain
 
         /// <summary>
         /// No setter, so the same collection instance is kept and updated in place by
-        /// SyncronizeDestinationLists.
+        /// SynchronizeDestinationLists.
         /// </summary>
         private ObservableRangeCollection<CampaignDestinationListtWrapper> _wrappedDestinationLists;
         [ProtoMember(11)]
@@ -485,14 +485,14 @@ namespace MassPlanner.Domain
             }
         }
 
-        public void SyncronizeDestinationLists(IEnumerable<DestinationList> destList)
+        public void SynchronizeDestinationLists(IEnumerable<DestinationList> destList)
         {
             var comparer = new CampaigDestinationListtWrapperEqualityComparer();
                             
             // New wrappers are built on every call. The comparer matches them to existing entries
             // by the wrapped list's Id, not by wrapper identity.
             var MyList = destList.Select(x => new CampaignDestinationListtWrapper(x, this)).ToList();
-            LocalServices.SyncronizeLists(MyList, WrappedDestinationLists, comparer);
+            LocalServices.SynchronizeLists(MyList, WrappedDestinationLists, comparer);
         }
 
 
@@ -805,7 +805,7 @@ namespace MassPlanner.Domain
             if (!this.AddUniquePosts)
                 return true;
 
-            return !this.ActivePosts.Any(x => x.ImageRessources.Any(y => this.ResourcesRegistry.GetImage(y).OriginalName == newImage.OriginalName));
+            return !this.ActivePosts.Any(x => x.ImageResources.Any(y => this.ResourcesRegistry.GetImage(y).OriginalName == newImage.OriginalName));
             
         }
         

@@ -107,7 +107,7 @@ namespace MassPlanner.Domain
                 // Resolved once and reused; assigning SchedulerEp replaces the strategy.
                 if (schedulerEp == null)
                 {
-                    schedulerEp = EpResolver.GetCampaign(CampaignType);
+                    schedulerEp = EpResolver.GetCampaignSchedulerEp(CampaignType);
                 }
                 return schedulerEp;
             }

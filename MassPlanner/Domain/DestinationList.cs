@@ -4,7 +4,7 @@
  * notification target, so selecting or deselecting an account calls ItemAdded or ItemRemoved here.
  * Those calls move the counter and raise change events for the localized totals. The group, page
  * and wall totals are not stored; they are summed again over the selected wrappers on every read.
- * The Syncronize methods keep the wrappers in step with the current accounts. The comparers at the
+ * The Synchronize methods keep the wrappers in step with the current accounts. The comparers at the
  * end define identity by account id or destination id for that reconciliation.
  */
 using System;
@@ -48,14 +48,14 @@ namespace MassPlanner.Domain
         }
         /// <summary>
         /// Wraps every given account with this list as its notification target, then lets
-        /// SyncronizeLists reconcile WrappedAccounts against them by AccountId. As in the group and
+        /// SynchronizeLists reconcile WrappedAccounts against them by AccountId. As in the group and
         /// page versions, a dropped wrapper is deselected, so ItemRemoved lowers the count.
         /// </summary>
-        public void SyncronizeAccounts(IEnumerable<Account> accountList)
+        public void SynchronizeAccounts(IEnumerable<Account> accountList)
         {
             var compare = new DestinationListAccountWrapperEqualityComparer();
             var currentList = accountList.Select(x => new DestinationListAccountWrapper(x.Id, this)).ToList();
-            LocalServices.SyncronizeLists(currentList, WrappedAccounts, compare, x =>
+            LocalServices.SynchronizeLists(currentList, WrappedAccounts, compare, x =>
             {
                 if (x.IsSelected) x.IsSelected = false;
             });
@@ -65,17 +65,17 @@ namespace MassPlanner.Domain
         /// list. Accounts with no wrapper in this list are ignored. Resolving WrappedElement may
         /// query storage for each wrapper scanned.
         /// </summary>
-        public void SyncronizeGroups(Account account)
+        public void SynchronizeGroups(Account account)
         {
             var destinationListAccountWrapper = WrappedAccounts.FirstOrDefault(x => x.WrappedElement == account);
             if (destinationListAccountWrapper == null) return;
-            destinationListAccountWrapper.SyncronizeGroups(account.GroupList);
+            destinationListAccountWrapper.SynchronizeGroups(account.GroupList);
         }
-        public void SyncronizePages(Account account)
+        public void SynchronizePages(Account account)
         {
             var destinationListAccountWrapper = WrappedAccounts.FirstOrDefault(x => x.WrappedElement == account);
             if (destinationListAccountWrapper == null) return;
-            destinationListAccountWrapper.SyncronizePages(account.PageList);
+            destinationListAccountWrapper.SynchronizePages(account.PageList);
         }
 
         public static DestinationList NewDestList(string name)

@@ -200,11 +200,11 @@ namespace MassPlanner.Domain
         /// destination Id. Items handed to the action are deselected through IsSelected. That calls
         /// ItemRemoved, which lowers NumberOfSelectedGroups.
         /// </summary>
-        public void SyncronizeGroups(IList<Group> groupList)
+        public void SynchronizeGroups(IList<Group> groupList)
         {
             var compare = new DestinationWrapperEqualityComparer<Group>();
             var currentList = groupList.Select(x => new DestinationWrapper<Group>(x, this)).ToList();
-            LocalServices.SyncronizeLists(currentList, WrappedGroups, compare, x =>
+            LocalServices.SynchronizeLists(currentList, WrappedGroups, compare, x =>
                                                                   {
                                                                       if (x.IsSelected) x.IsSelected = false;
                                                                   });
@@ -215,14 +215,14 @@ namespace MassPlanner.Domain
 
 
         /// <summary>
-        /// Same reconciliation as SyncronizeGroups, applied to WrappedPages and
+        /// Same reconciliation as SynchronizeGroups, applied to WrappedPages and
         /// NumberOfSelectedPages.
         /// </summary>
-        public void SyncronizePages(IList<Page> groupList)
+        public void SynchronizePages(IList<Page> groupList)
         {
             var compare = new DestinationWrapperEqualityComparer<Page>();
             var currentList = groupList.Select(x => new DestinationWrapper<Page>(x, this)).ToList();
-            LocalServices.SyncronizeLists(currentList, WrappedPages, compare, x =>
+            LocalServices.SynchronizeLists(currentList, WrappedPages, compare, x =>
             {
                 if (x.IsSelected) x.IsSelected = false;
             });

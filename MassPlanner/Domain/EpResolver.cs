@@ -3,7 +3,6 @@
  * ICampaignSchedulerEp. Each call builds a fresh object, so no state is shared between callers.
  * Any value without a case returns null, so callers must check the result.
  */
-using MassPlanner.Domain.AccountEP;
 using MassPlanner.Domain.AccountEp;
 
 namespace MassPlanner.Domain
@@ -26,7 +25,7 @@ namespace MassPlanner.Domain
                     return null;
             }
         }
-        public static ICampaignSchedulerEp GetCampaign(CampaignType campaignType)
+        public static ICampaignSchedulerEp GetCampaignSchedulerEp(CampaignType campaignType)
         {
 
             switch (campaignType)

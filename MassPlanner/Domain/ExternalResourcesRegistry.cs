@@ -89,7 +89,7 @@ namespace MassPlanner.Domain
         }
 
         /// <summary>
-        /// Sets no paths, so GetFulImagePath builds paths from whatever FullImageFolderPath is
+        /// Sets no paths, so GetFullImagePath builds paths from whatever FullImageFolderPath is
         /// assigned later.
         /// </summary>
         public ExternalResourcesRegistry()
@@ -103,7 +103,7 @@ namespace MassPlanner.Domain
         /// </summary>
         public BitmapImage GetBitmap(string imageName, bool longStayInCache = true)
         {
-            var fullPath = GetFulImagePath(imageName);
+            var fullPath = GetFullImagePath(imageName);
             // Skips the cache entirely: the image is loaded fresh and is not stored.
             if (!longStayInCache)
             {
@@ -140,7 +140,7 @@ namespace MassPlanner.Domain
                 // Every call gets a fresh GUID name, so registering the same source twice makes
                 // two separate entries and two copies.
                 ImageList.Add(image.UniqueName, image);
-                File.Copy(fullExternalImagePath, GetFulImagePath(image.UniqueName));
+                File.Copy(fullExternalImagePath, GetFullImagePath(image.UniqueName));
                 BuildThumbnail(image);
             }
             // A new image starts at 0, so its count is 1 after this.
@@ -179,8 +179,8 @@ namespace MassPlanner.Domain
             // same folder.
             var thumb = image.UniqueName + "." + uuid + ".thumb";
             image.ThumbName = thumb;
-            CampaignServices.SaveThumbnail(GetFulImagePath(image.UniqueName),
-                GetFulImagePath(thumb));
+            CampaignServices.SaveThumbnail(GetFullImagePath(image.UniqueName),
+                GetFullImagePath(thumb));
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace MassPlanner.Domain
             {
                 // The files are deleted first, while the entry and its ThumbName are still
                 // present.
-                FreeRessources(image);
+                FreeResources(image);
                 lock (ImageList)
                 {
                     ImageList.Remove(uniqueName);
@@ -204,17 +204,17 @@ namespace MassPlanner.Domain
             }
         }
 
-        public string GetFulImagePath(string imageName)
+        public string GetFullImagePath(string imageName)
         {
             // Plain concatenation with a backslash, so imageName has to be a bare file name for
             // the result to stay inside the folder.
             return FullImageFolderPath + "\\" + imageName;
         }
 
-        private void FreeRessources(ImageRessource image)
+        private void FreeResources(ImageRessource image)
         {
-            var imgPath = GetFulImagePath(image.UniqueName);
-            var thumbPath = GetFulImagePath(image.ThumbName);
+            var imgPath = GetFullImagePath(image.UniqueName);
+            var thumbPath = GetFullImagePath(image.ThumbName);
             // Missing files are skipped, so a pair that is already partly deleted does not throw.
             if (File.Exists(imgPath))
                 File.Delete(imgPath);

@@ -137,7 +137,7 @@ namespace MassPlanner.Domain
         /// The number of posts the feed has sent
         /// </summary>
         [ProtoMember(3)]
-        public int NoQueudPosts
+        public int NoQueuedPosts
         {
             get { return _noQueudPosts; }
             set { _noQueudPosts = value; RaisePropertyChanged(); }

@@ -1,7 +1,7 @@
 /*
  * Records one scheduled delivery of a post to a single destination and account, with state flags,
  * dates, texts, a result link and error details. Post finalizes, stops and retries these items,
- * and reads IsFinalized and IsSuccesfull to build its progress counts. Only members tagged with a
+ * and reads IsFinalized and IsSuccessful to build its progress counts. Only members tagged with a
  * ProtoMember number go into the protobuf contract. The account object itself is not stored, only
  * its unique name and display fields, and it is looked up again on demand.
  */
@@ -96,7 +96,7 @@ namespace MassPlanner.Domain
             }
         }
         [ProtoMember(8)]
-        public bool IsSuccesfull
+        public bool IsSuccessful
         {
             get
             {

@@ -216,25 +216,25 @@ namespace MassPlanner.Domain
         {
             get
             {
-                if (ImageRessources.Count == 0) return null;
+                if (ImageResources.Count == 0) return null;
                 // Looks up the registry record for the current image name and loads its thumbnail
                 // by ThumbName, fresh rather than kept long in the cache. CurrentImageBig instead
                 // loads the bitmap by the image name itself. Both return null when there are no images.
-                return ResourcesRegistry.GetBitmap(ResourcesRegistry.GetImage(ImageRessources[CurrentImageIndex]).ThumbName, longStayInCache: false);
+                return ResourcesRegistry.GetBitmap(ResourcesRegistry.GetImage(ImageResources[CurrentImageIndex]).ThumbName, longStayInCache: false);
             }
         }
         public System.Windows.Media.Imaging.BitmapImage CurrentImageBig
         {
             get
             {
-                if (ImageRessources.Count == 0) return null;
-                return ResourcesRegistry.GetBitmap(ImageRessources[CurrentImageIndex]);
+                if (ImageResources.Count == 0) return null;
+                return ResourcesRegistry.GetBitmap(ImageResources[CurrentImageIndex]);
             }
         }
         public string CurrentImageText
         {
             // Formats a 1-based position, so index 0 of 3 images is shown with 1 and 3.
-            get { return String.Format(Localizations.Campaign_WhatPostCurrentImage, CurrentImageIndex + 1, ImageRessources.Count); }
+            get { return String.Format(Localizations.Campaign_WhatPostCurrentImage, CurrentImageIndex + 1, ImageResources.Count); }
         }
 
         /// <summary>
@@ -248,11 +248,11 @@ namespace MassPlanner.Domain
         {
             get
             {
-                if (ImageRessources.Count == 0)
+                if (ImageResources.Count == 0)
                 {
                     _currentImageIndex = -1;
                 }
-                if (_currentImageIndex >= ImageRessources.Count)
+                if (_currentImageIndex >= ImageResources.Count)
                 {
                     _currentImageIndex -= 1;
                 }
@@ -272,7 +272,7 @@ namespace MassPlanner.Domain
         /// refreshed once the images are there.
         /// </summary>
         [ProtoMember(5, OverwriteList = true)]
-        public List<string> ImageRessources
+        public List<string> ImageResources
         {
             get
             {
@@ -310,7 +310,7 @@ namespace MassPlanner.Domain
             }
         }
         /// <summary>
-        /// Holds one entry per destination. The IsFinalized and IsSuccesfull flags on these entries
+        /// Holds one entry per destination. The IsFinalized and IsSuccessful flags on these entries
         /// drive IsFinished and the two summary strings.
         /// </summary>
         [ProtoMember(7)]
@@ -345,7 +345,7 @@ namespace MassPlanner.Domain
             }
         }
         /// <summary>
-        /// Shows finalized items over all items, while FinalizedSuccesfulDestinations shows
+        /// Shows finalized items over all items, while FinalizedSuccessfulDestinations shows
         /// successful items over finalized ones. With 4 items, 3 finalized and 2 of those
         /// successful, they format (3, 4) and (2, 3).
         /// </summary>
@@ -356,9 +356,9 @@ namespace MassPlanner.Domain
                 return String.Format(Localizations.Campaign_HistoryDestinations, ScheduleItems.Count(x => x.IsFinalized), ScheduleItems.Count);
             }
         }
-        public string FinalizedSuccesfulDestinations
+        public string FinalizedSuccessfulDestinations
         {
-            get { return String.Format(Localizations.Campaign_HistoryDestinations, ScheduleItems.Count(x => x.IsFinalized && x.IsSuccesfull), ScheduleItems.Count(x => x.IsFinalized)); }
+            get { return String.Format(Localizations.Campaign_HistoryDestinations, ScheduleItems.Count(x => x.IsFinalized && x.IsSuccessful), ScheduleItems.Count(x => x.IsFinalized)); }
 
         }
 
@@ -413,7 +413,7 @@ namespace MassPlanner.Domain
         /// </summary>
         void RefreshTextCounters()
         {
-            TextCounter.UpdateCounters(Text, ImageRessources.Any());
+            TextCounter.UpdateCounters(Text, ImageResources.Any());
             RaisePropertyChanged("HandlesPinterest");
             RaisePropertyChanged("HandlesTwitter");
             RaisePropertyChanged("HandlesFacebook");
@@ -444,7 +444,7 @@ namespace MassPlanner.Domain
         {
             string imageName = ResourcesRegistry.RegisterImage(fullExternalmagePath);
             if (imageName == null) return null;
-            ImageRessources.Add(imageName);
+            ImageResources.Add(imageName);
             RefreshTextCounters();
             return ResourcesRegistry.GetImage(imageName);
         }
@@ -457,8 +457,8 @@ namespace MassPlanner.Domain
         public void DeleteCurrentImage()
         {
             if (CurrentImageIndex == -1) return;
-            string currentImage = ImageRessources[CurrentImageIndex];
-            ImageRessources.Remove(currentImage);
+            string currentImage = ImageResources[CurrentImageIndex];
+            ImageResources.Remove(currentImage);
             CurrentImageIndex = CurrentImageIndex;
             ResourcesRegistry.UnregisterImage(currentImage);
             RefreshTextCounters();
@@ -469,7 +469,7 @@ namespace MassPlanner.Domain
         /// </summary>
         public void FreeResource()
         {
-            foreach (string imageId in ImageRessources)
+            foreach (string imageId in ImageResources)
             {
                 ResourcesRegistry.UnregisterImage(imageId);
             }
@@ -480,7 +480,7 @@ namespace MassPlanner.Domain
         /// </summary>
         public void IncreaseImageIndex()
         {
-            if (CurrentImageIndex == ImageRessources.Count - 1)
+            if (CurrentImageIndex == ImageResources.Count - 1)
             {
                 CurrentImageIndex = 0;
             }
@@ -495,9 +495,9 @@ namespace MassPlanner.Domain
         {
             if (CurrentImageIndex == 0)
             {
-                if (ImageRessources.Any())
+                if (ImageResources.Any())
                 {
-                    CurrentImageIndex = ImageRessources.Count - 1;
+                    CurrentImageIndex = ImageResources.Count - 1;
                 }
             }
             else
@@ -514,7 +514,7 @@ namespace MassPlanner.Domain
 
         public void MaxImageIndex()
         {
-            CurrentImageIndex = ImageRessources.Count - 1;
+            CurrentImageIndex = ImageResources.Count - 1;
         }
 
 
@@ -555,7 +555,7 @@ namespace MassPlanner.Domain
             if (ScheduleItems.All(x => x.IsFinalized))
             {
                 IsFinished = true;
-                EnddDate = CampaignServices.LocalDateTime;
+                EndDate = CampaignServices.LocalDateTime;
             }
         }
         DateTime _enddDate;
@@ -563,7 +563,7 @@ namespace MassPlanner.Domain
         /// An unset end date is replaced on first read by the current local time and kept, so the
         /// value stays fixed after that read.
         /// </summary>
-        public DateTime EnddDate
+        public DateTime EndDate
         {
             get
             {
@@ -585,15 +585,15 @@ namespace MassPlanner.Domain
         /// Marks the item done with its outcome and link, then re-checks whether the whole post is
         /// finished and notifies both summary strings.
         /// </summary>
-        public void FinalizeItem(HistoryScheduleItem item, bool isSuccesfull, string postLink)
+        public void FinalizeItem(HistoryScheduleItem item, bool isSuccessful, string postLink)
         {
             item.IsFinalized = true;
-            item.IsSuccesfull = isSuccesfull;
+            item.IsSuccessful = isSuccessful;
             item.Link = postLink;
 
             CheckStopStatus();
             RaisePropertyChanged("FinalizedDestinations");
-            RaisePropertyChanged("FinalizedSuccesfulDestinations");
+            RaisePropertyChanged("FinalizedSuccessfulDestinations");
         }
         /// <summary>
         /// Stopping one item is a failed finalization with no link.
@@ -612,7 +612,7 @@ namespace MassPlanner.Domain
         public void RetryItem(HistoryScheduleItem scheduleItem)
         {
             scheduleItem.IsFinalized = false;
-            scheduleItem.IsSuccesfull = false;
+            scheduleItem.IsSuccessful = false;
             scheduleItem.ErrorCode = null;
             scheduleItem.ErrorMessage = null;
             IsFinished = false;
@@ -620,7 +620,7 @@ namespace MassPlanner.Domain
             scheduleItem.ScheduledDate = CampaignServices.LocalDateTime;
             CheckStopStatus();
             RaisePropertyChanged("FinalizedDestinations");
-            RaisePropertyChanged("FinalizedSuccesfulDestinations");
+            RaisePropertyChanged("FinalizedSuccessfulDestinations");
         }
         //HISTORY ACTIONS
         public Post GetReAddToActiveListClone()
@@ -642,7 +642,7 @@ namespace MassPlanner.Domain
         /// </summary>
         private void RegisterAllImages()
         {
-            foreach (var imageId in ImageRessources)
+            foreach (var imageId in ImageResources)
             {
                 ResourcesRegistry.GetImage(imageId).IncreaseUsageCounter();
             }
@@ -679,7 +679,7 @@ namespace MassPlanner.Domain
             return post;
         }
         /// <summary>
-        /// Finalizes every open item without touching IsSuccesfull, so unlike StopItem it does not
+        /// Finalizes every open item without touching IsSuccessful, so unlike StopItem it does not
         /// mark items as failed. Afterwards all items are finalized, so CheckStopStatus finishes
         /// the post.
         /// </summary>
@@ -694,7 +694,7 @@ namespace MassPlanner.Domain
             }
             CheckStopStatus();
             RaisePropertyChanged("FinalizedDestinations");
-            RaisePropertyChanged("FinalizedSuccesfulDestinations");
+            RaisePropertyChanged("FinalizedSuccessfulDestinations");
 
         }
         public SchedulingItem AddNewPublishingItem()
@@ -749,7 +749,7 @@ namespace MassPlanner.Domain
         {
             get
             {
-                return ImageRessources.Any();
+                return ImageResources.Any();
             }
         }
         public string SourceUrl

@@ -244,7 +244,7 @@ namespace MassPlanner.Domain
         }
 
         [ProtoMember(2)]
-        public int MaxSimoultaneousBrowsers
+        public int MaxSimultaneousBrowsers
         {
             // Any stored value of zero or less is replaced by 15 and kept, so a profile loaded
             // with 0 reports and retains 15.
@@ -396,11 +396,11 @@ namespace MassPlanner.Domain
         /// Walks a snapshot, so destination lists added or removed during the sync do not disturb
         /// the loop; each list reconciles itself against the given accounts.
         /// </summary>
-        public void SyncroniseDestinationLists(IEnumerable<Account> accountList)
+        public void SynchroniseDestinationLists(IEnumerable<Account> accountList)
         {
             foreach (var destList in DestinationListCopy)
             {
-                destList.SyncronizeAccounts(accountList);
+                destList.SynchronizeAccounts(accountList);
             }
         }
 
@@ -457,7 +457,7 @@ namespace MassPlanner.Domain
         /// Refresh after removal so HasUnreadNotifications and NoUnreadNotifications reflect the
         /// deleted item.
         /// </summary>
-        public void DeleteNotificaiton(Notification notification)
+        public void DeleteNotification(Notification notification)
         {
             Notifications.Remove(notification);
             RefreshNotifications();
@@ -525,7 +525,7 @@ namespace MassPlanner.Domain
             notification.IsDetailsVisible = false;
         }
 
-        public void DeleteNotificaitons()
+        public void DeleteNotifications()
         {
             Notifications.Clear();
             RefreshNotifications();

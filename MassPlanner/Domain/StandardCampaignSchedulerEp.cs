@@ -107,7 +107,7 @@ namespace MassPlanner.Domain
                 }
 
                 // already assigned
-                if (PublishingHistory.IsTimmerAsignedOrOld(timer, day))
+                if (PublishingHistory.IsTimerAssignedOrOld(timer, day))
                 {
                     // Finished is set both on assignment and by MarkPassedTimersAsFinalized, so a
                     // slot fires at most once per day.
@@ -208,7 +208,7 @@ namespace MassPlanner.Domain
                 }
             }
 
-            public bool IsTimmerAsignedOrOld(Timer timer, DateTime date)
+            public bool IsTimerAssignedOrOld(Timer timer, DateTime date)
             {
                 // The lookup creates missing day and timer entries, so even a read adds records.
                 var dayItem = GetHistoryItem(date);

@@ -42,7 +42,7 @@ namespace MassPlanner.Service
             LogService = logService;
             ModelStorageService = modelStorageService;
             AppRuntimeList=new List<AppRuntime>();
-            SetNumberOfAppRuntime(ModelStorageService.Profile.MaxSimoultaneousBrowsers);
+            SetNumberOfAppRuntime(ModelStorageService.Profile.MaxSimultaneousBrowsers);
         }
 
         /// <summary>

@@ -254,11 +254,11 @@ namespace MassPlanner.Service
             return BrowserProxyListCopy.First(x => x.BrowserCookieFolderName == uniqueAccountName);
         }
 
-        public int MaxSimoultaneousBrowsers
+        public int MaxSimultaneousBrowsers
         {
             get
             {
-                return IOCProvider.Instance.Get<ModelStorageService>().Profile.MaxSimoultaneousBrowsers;
+                return IOCProvider.Instance.Get<ModelStorageService>().Profile.MaxSimultaneousBrowsers;
             }
         }
 
@@ -266,7 +266,7 @@ namespace MassPlanner.Service
         {
             lock (BrowserProxyList)
             {
-                return BrowserProxyListCopy.Count(x => (x.IsConnectedToExternalBrowser || x.IsConnectingToExternalBrowser) && x.IsVisible == false) < MaxSimoultaneousBrowsers;
+                return BrowserProxyListCopy.Count(x => (x.IsConnectedToExternalBrowser || x.IsConnectingToExternalBrowser) && x.IsVisible == false) < MaxSimultaneousBrowsers;
             }
         }
 

@@ -202,7 +202,7 @@ namespace MassPlanner.Service
                     // only when at least one post was counted.
                     CampaignServices.CheckBeginInvokeOnUI(() =>
                     {
-                        activeFeed.NoQueudPosts += count;
+                        activeFeed.NoQueuedPosts += count;
                         if (count > 0 && showStatus != null)
                         {
                             showStatus(count);

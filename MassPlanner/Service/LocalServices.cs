@@ -22,7 +22,7 @@ namespace MassPlanner.Service
         /// Except drops duplicates from the items to add. Events are suspended so bound views get
         /// one reset instead of one event per item.
         /// </summary>
-        public static bool SyncronizeLists<T>(IEnumerable<T> newList , ObservableRangeCollection<T> list, IEqualityComparer<T> comparer, Action<T> removeItemCallback = null)
+        public static bool SynchronizeLists<T>(IEnumerable<T> newList , ObservableRangeCollection<T> list, IEqualityComparer<T> comparer, Action<T> removeItemCallback = null)
         {
             var toAdd = newList.Except(list, comparer).ToList();
             var toRemove = list.Except(newList, comparer).ToList();

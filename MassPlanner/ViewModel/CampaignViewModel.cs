@@ -473,7 +473,7 @@ namespace MassPlanner.ViewModel
             var campaign = Profile.AddNewCampaign(campaignName, campaignType);
             // The destination lists are copied from the profile before the editor opens, so the
             // new campaign shows all existing lists.
-            campaign.SyncronizeDestinationLists(Profile.DestinationListCopy);
+            campaign.SynchronizeDestinationLists(Profile.DestinationListCopy);
 
             OpenEditCampaign(campaign);
             // Set again after OpenEditCampaign has configured the breadcrumb, so the back button

@@ -746,7 +746,7 @@ namespace MassPlanner.ViewModel
         /// </summary>
         public void DeleteNotification(Notification notification)
         {
-            Profile.DeleteNotificaiton(notification);
+            Profile.DeleteNotification(notification);
             Runtime.AddStatusInfo(Localizations.StatusInfo_DeleteNotification, false);
         }
 
@@ -793,7 +793,7 @@ namespace MassPlanner.ViewModel
         void DeleteAllNotifications()
         {
             if (!Profile.Notifications.Any()) return;
-            Profile.DeleteNotificaitons();
+            Profile.DeleteNotifications();
             Runtime.AddStatusInfo(Localizations.StatusInfo_NotificationsDeleted, false);
         }
 
@@ -890,7 +890,7 @@ namespace MassPlanner.ViewModel
                 // longer contains the removed list.
                 foreach (var campaign in Profile.CampaignListCopy)
                 {
-                    campaign.SyncronizeDestinationLists(Profile.DestinationListCopy);
+                    campaign.SynchronizeDestinationLists(Profile.DestinationListCopy);
                 }
                 Runtime.AddStatusInfo(String.Format(Localizations.StatusInfo_DeleteDestList, destinationList.Name), false);
             }
@@ -964,8 +964,8 @@ namespace MassPlanner.ViewModel
 
             // Account membership of the destination lists is synced first, then the new account's
             // groups and pages are added to every list.
-            SyncroniseDestinationListsAccounts();
-            SyncroniseDestinationListsForAccount(acct);
+            SynchroniseDestinationListsAccounts();
+            SynchroniseDestinationListsForAccount(acct);
             Runtime.AddStatusInfo(String.Format(Localizations.StatusInfo_AddAccount, name), false);
             OpenEditAccount(accountViewModel);
             BackIsVisible = true;
@@ -1056,16 +1056,16 @@ namespace MassPlanner.ViewModel
             var destList = Profile.AddNewDestinationList(name);
             // Accounts are synced before groups and pages, so every account is already present in
             // the list when its groups and pages are added.
-            destList.SyncronizeAccounts(ModelStorage.Accounts.ToList());
+            destList.SynchronizeAccounts(ModelStorage.Accounts.ToList());
             foreach (var account in ModelStorage.Accounts)
             {
-                destList.SyncronizeGroups(account);
-                destList.SyncronizePages(account);
+                destList.SynchronizeGroups(account);
+                destList.SynchronizePages(account);
             }
 
             foreach (var campaign in Profile.CampaignListCopy)
             {
-                campaign.SyncronizeDestinationLists(Profile.DestinationListCopy);
+                campaign.SynchronizeDestinationLists(Profile.DestinationListCopy);
             }
 
             DestinationListViewModel.OpenEditDestList(destList);
@@ -1225,7 +1225,7 @@ namespace MassPlanner.ViewModel
         /// Adds the account's groups and then its pages to every destination list through
         /// UpdatedGroups and UpdatedPages.
         /// </summary>
-        void SyncroniseDestinationListsForAccount(Account account)
+        void SynchroniseDestinationListsForAccount(Account account)
         {
             UpdatedGroups(account);
             UpdatedPages(account);
@@ -1235,9 +1235,9 @@ namespace MassPlanner.ViewModel
         /// Passes the full stored account list so each destination list's membership matches the
         /// current accounts.
         /// </summary>
-        void SyncroniseDestinationListsAccounts()
+        void SynchroniseDestinationListsAccounts()
         {
-            Profile.SyncroniseDestinationLists(ModelStorage.Accounts.ToList());
+            Profile.SynchroniseDestinationLists(ModelStorage.Accounts.ToList());
         }
 
 
@@ -1380,7 +1380,7 @@ namespace MassPlanner.ViewModel
             BrowserProxyService.RemoveBrowser(vm.Account);
             ModelStorage.RemoveAccount(vm.Account);
             DeleteCookiesFolder(vm.Account.UniqueName);
-            SyncroniseDestinationListsAccounts();
+            SynchroniseDestinationListsAccounts();
             return true;
         }
 
@@ -1698,7 +1698,7 @@ namespace MassPlanner.ViewModel
         {
             foreach (var destinationList in ModelStorage.Profile.DestinationListCopy)
             {
-                destinationList.SyncronizeGroups(account);
+                destinationList.SynchronizeGroups(account);
             }
         }
 
@@ -1706,7 +1706,7 @@ namespace MassPlanner.ViewModel
         {
             foreach (var destinationList in ModelStorage.Profile.DestinationListCopy)
             {
-                destinationList.SyncronizePages(account);
+                destinationList.SynchronizePages(account);
             }
         }
 

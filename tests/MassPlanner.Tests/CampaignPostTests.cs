@@ -79,7 +79,7 @@ namespace MassPlanner.Tests
             if (withImage)
             {
                 // The name alone: registering a file goes through TopViewModel.
-                post.ImageRessources.Add("photo.jpg");
+                post.ImageResources.Add("photo.jpg");
             }
 
             Assert.Equal(expected, post.Validate());

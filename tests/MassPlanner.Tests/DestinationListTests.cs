@@ -29,11 +29,11 @@ namespace MassPlanner.Tests
             facebook.UpdateGroups(new[] { new Group("Cooks", "g/cooks", 40), new Group("Bakers", "g/bakers", 12) });
             facebook.UpdatePages(new[] { new Page("Kitchen", "p/kitchen") });
 
-            destList.SyncronizeAccounts(storage.Accounts);
+            destList.SynchronizeAccounts(storage.Accounts);
             foreach (var account in storage.Accounts)
             {
-                destList.SyncronizeGroups(account);
-                destList.SyncronizePages(account);
+                destList.SynchronizeGroups(account);
+                destList.SynchronizePages(account);
             }
         }
 
@@ -84,7 +84,7 @@ namespace MassPlanner.Tests
             WrapperOf(facebook).IsSelected = true;
             WrapperOf(twitter).IsSelected = true;
 
-            destList.SyncronizeAccounts(new[] { twitter });
+            destList.SynchronizeAccounts(new[] { twitter });
 
             Assert.Equal(1, destList.NumberOfSelectedSocialProfile);
         }
@@ -97,7 +97,7 @@ namespace MassPlanner.Tests
             wrapper.WrappedGroups.Single(x => x.Link == "g/cooks").IsSelected = true;
 
             facebook.UpdateGroups(new[] { new Group("Bakers", "g/bakers", 12) });
-            destList.SyncronizeGroups(facebook);
+            destList.SynchronizeGroups(facebook);
 
             Assert.Equal(new[] { "g/bakers" }, wrapper.WrappedGroups.Select(x => x.Link));
             Assert.Equal(0, wrapper.NumberOfSelectedGroups);
@@ -108,15 +108,15 @@ namespace MassPlanner.Tests
         public void DeleteDestinationWrappers_RemovesOnlyTheWrappersOfThatAccountWrapper()
         {
             var otherList = DestinationList.NewDestList("Other");
-            otherList.SyncronizeAccounts(new[] { facebook });
-            otherList.SyncronizeGroups(facebook);
+            otherList.SynchronizeAccounts(new[] { facebook });
+            otherList.SynchronizeGroups(facebook);
             var wrapper = WrapperOf(facebook);
             wrapper.WrappedWall.IsSelected = true;
 
             foreach (var accountWrapper in destList.WrappedAccounts) facebook.DeleteDestinationWrappers(accountWrapper.Id);
 
-            Assert.False(facebook.DestinationWrapperDictionaryPagesGroups.ContainsKey(wrapper.Id));
-            Assert.False(facebook.DestinationWrapperDictionaryPagesPages.ContainsKey(wrapper.Id));
+            Assert.False(facebook.DestinationWrapperDictionaryGroups.ContainsKey(wrapper.Id));
+            Assert.False(facebook.DestinationWrapperDictionaryPages.ContainsKey(wrapper.Id));
             Assert.False(facebook.DestinationWrapperDictionaryWalls.ContainsKey(wrapper.Id));
             Assert.Equal(2, otherList.WrappedAccounts.Single().WrappedGroups.Count);
         }

@@ -65,7 +65,7 @@ namespace MassPlanner.Tests
             var gap = Environment.NewLine + Environment.NewLine;
             Assert.Equal(new[] { "Roses" + gap + "About Roses", "Rose" + gap + "About Rose" },
                          campaign.ActivePosts.Select(p => p.Text));
-            Assert.Equal(2, feed.NoQueudPosts);
+            Assert.Equal(2, feed.NoQueuedPosts);
         }
 
         [Fact]

@@ -45,8 +45,8 @@ namespace MassPlanner.Tests
             var image = registry.GetImage(name);
             image.IncreaseUsageCounter(); // a second post uses it
 
-            var copy = registry.GetFulImagePath(name);
-            var thumb = registry.GetFulImagePath(image.ThumbName);
+            var copy = registry.GetFullImagePath(name);
+            var thumb = registry.GetFullImagePath(image.ThumbName);
             Assert.EndsWith(".png", name);
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(copy));
             using (var thumbnail = Image.FromFile(thumb))

@@ -44,7 +44,7 @@ namespace MassPlanner.Tests
             var account = storage.AddAccount("Alice", Platform.Facebook);
             account.UpdateGroups(new[] { new Group("Cooks", "https://example.com/g/cooks", 40) });
             var destList = storage.Profile.AddNewDestinationList("Food");
-            destList.SyncronizeAccounts(storage.Accounts);
+            destList.SynchronizeAccounts(storage.Accounts);
 
             storage.Save(true);
             var loaded = NewRegisteredStorage();

@@ -5,7 +5,6 @@
  */
 using System;
 using System.Globalization;
-using MassPlanner.Domain.AccountEP;
 using ProtoBuf;
 
 namespace MassPlanner.Domain.AccountEp

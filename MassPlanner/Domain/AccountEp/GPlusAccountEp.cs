@@ -4,7 +4,6 @@
  * integer after the separators are stripped.
  */
 using System;
-using MassPlanner.Domain.AccountEP;
 
 namespace MassPlanner.Domain.AccountEp
 {

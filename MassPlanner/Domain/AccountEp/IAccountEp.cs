@@ -3,7 +3,7 @@
  * in, to read the groups and pages and to post on the wall (null where the network has no such
  * destination), how a group's member count is read, and how a post's text is adapted.
  */
-namespace MassPlanner.Domain.AccountEP
+namespace MassPlanner.Domain.AccountEp
 {
     public interface IAccountEp
     {

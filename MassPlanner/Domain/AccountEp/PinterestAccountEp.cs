@@ -4,7 +4,6 @@
  * empty text is replaced so something is always sent.
  */
 using System;
-using MassPlanner.Domain.AccountEP;
 
 namespace MassPlanner.Domain.AccountEp
 {

@@ -3,7 +3,6 @@
  * budget of 140 characters, or 117 with an image, reduced further when it contains a link.
  */
 using System;
-using MassPlanner.Domain.AccountEP;
 
 namespace MassPlanner.Domain.AccountEp
 {

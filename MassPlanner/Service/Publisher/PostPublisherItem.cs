@@ -62,8 +62,8 @@ namespace MassPlanner.Service.Publisher
             pi.OperationData.NavigateURL = Item.Destination.Link;
             pi.OperationData.MinimumWaitTimeSeconds = 10;
             // Each image resource is mapped to its full path through the post's ResourcesRegistry.
-            pi.OperationData.ImagesPaths = Post.ImageRessources.Select(x => Post.ResourcesRegistry.GetFulImagePath(x)).ToArray();
-            if (Post.ImageRessources.Any())
+            pi.OperationData.ImagesPaths = Post.ImageResources.Select(x => Post.ResourcesRegistry.GetFullImagePath(x)).ToArray();
+            if (Post.ImageResources.Any())
             {
                 // Posts with images get 140 seconds in total instead of 80.
                 pi.OperationData.WaitingTimeTotal = 140;
@@ -78,7 +78,7 @@ namespace MassPlanner.Service.Publisher
             // text, has-images flag, more-than-one-image flag, source URL, valid categories,
             // invalid categories, and ChooseFirstCateg as 1 or 0.
             pi.ExecuteParameters = new[] { Account.PlatformRoot, pi.OperationUniqueCode.ToString(CultureInfo.InvariantCulture),
-                textJson , Post.ImageRessources.Any()?"1":"0", Post.ImageRessources.Count()>1?"1":"0", sourceUrlJson, validCategoriesJson,invalidCategoriesJson, ChooseFirstCateg ? "1":"0"};
+                textJson , Post.ImageResources.Any()?"1":"0", Post.ImageResources.Count()>1?"1":"0", sourceUrlJson, validCategoriesJson,invalidCategoriesJson, ChooseFirstCateg ? "1":"0"};
             pi.CheckStatusParameters = new string[] { };
             StartExecution(runtime, pi);
         }
