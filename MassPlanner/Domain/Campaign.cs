@@ -491,8 +491,8 @@ namespace MassPlanner.Domain
                             
             // New wrappers are built on every call. The comparer matches them to existing entries
             // by the wrapped list's Id, not by wrapper identity.
-            var MyList = destList.Select(x => new CampaignDestinationListtWrapper(x, this)).ToList();
-            LocalServices.SynchronizeLists(MyList, WrappedDestinationLists, comparer);
+            var wrappers = destList.Select(x => new CampaignDestinationListtWrapper(x, this)).ToList();
+            LocalServices.SynchronizeLists(wrappers, WrappedDestinationLists, comparer);
         }
 
 
@@ -846,9 +846,9 @@ namespace MassPlanner.Domain
                             // The global setting holds one URL per line. Blank lines are dropped,
                             // the order is shuffled, and the first valid entry is returned, or
                             // null if none is valid.
-                            var randUrl = this.GlobalSourceUrl.Trim().Split(new string[] { Environment.NewLine },StringSplitOptions.RemoveEmptyEntries).Randomize();
+                            var shuffledUrls = this.GlobalSourceUrl.Trim().Split(new string[] { Environment.NewLine },StringSplitOptions.RemoveEmptyEntries).Randomize();
                         
-                            return randUrl.FirstOrDefault(x => CampaignServices.IsValidUrl(x));
+                            return shuffledUrls.FirstOrDefault(x => CampaignServices.IsValidUrl(x));
                     }
                 }
             }

@@ -158,7 +158,7 @@ namespace MassPlanner.Domain
             return results;
         }
 
-        public void PostNow(ObservableRangeCollection<Post> activePosts, ObservableRangeCollection<Post> historyPosts, Post post, ObservableRangeCollection<CampaignDestinationListtWrapper> campaignDestinationListtWrappers)
+        public void PostNow(ObservableRangeCollection<Post> activePosts, ObservableRangeCollection<Post> historyPosts, Post post, ObservableRangeCollection<CampaignDestinationListtWrapper> campaignDestinationListWrappers)
         {
             // Each collection is locked around its own change. The notification check and trimming
             // run after the insert so they see the new counts.
@@ -175,14 +175,14 @@ namespace MassPlanner.Domain
             CheckLowPostNotifications(activePosts);
             CheckHistoryLimits(historyPosts);
 
-            SchedulePost(post, campaignDestinationListtWrappers);
+            SchedulePost(post, campaignDestinationListWrappers);
         }
 
-        private void SchedulePost(Post post, ObservableRangeCollection<CampaignDestinationListtWrapper> campaignDestinationListtWrappers)
+        private void SchedulePost(Post post, ObservableRangeCollection<CampaignDestinationListtWrapper> campaignDestinationListWrappers)
         {
             // Only selected destination lists count. An account present in several lists is
             // registered once through Distinct.
-            var destinationLists = campaignDestinationListtWrappers.Where(x => x.IsSelected).Select(x => x.WrappedElement).ToList();
+            var destinationLists = campaignDestinationListWrappers.Where(x => x.IsSelected).Select(x => x.WrappedElement).ToList();
             var accounts = destinationLists.SelectMany(x => x.GetSelectedAccounts()).Distinct();
 
             post.ScheduleSetAccounts(accounts);
@@ -191,10 +191,10 @@ namespace MassPlanner.Domain
 
             // Strategies with custom schedule behavior get items with a null ScheduledDate and
             // stamp them per account later; the rest get the current time for every item.
-            DateTime? dt = null;
+            DateTime? scheduledDate = null;
             if (!SchedulerEp.HasCustomScheduleBehavior)
             {
-                dt = CampaignServices.LocalDateTime;
+                scheduledDate = CampaignServices.LocalDateTime;
             }
 
             // Accounts are visited in random order. Because a page or group whose Link is already
@@ -216,7 +216,7 @@ namespace MassPlanner.Domain
                         AccountPlatform = account.WrappedElement.PlatformRoot,
                         AccountUniqueName = account.WrappedElement.UniqueName,
                         Destination = page.WrappedElement,
-                        ScheduledDate = dt,
+                        ScheduledDate = scheduledDate,
                         Post = post
                     };
 
@@ -235,7 +235,7 @@ namespace MassPlanner.Domain
                         AccountPlatform = account.WrappedElement.PlatformRoot,
                         AccountUniqueName = account.WrappedElement.UniqueName,
                         Destination = group.WrappedElement,
-                        ScheduledDate = dt,
+                        ScheduledDate = scheduledDate,
                         Post = post
                     };
 
@@ -252,7 +252,7 @@ namespace MassPlanner.Domain
                         AccountPlatform = account.WrappedElement.PlatformRoot,
                         AccountUniqueName = account.WrappedElement.UniqueName,
                         Destination = account.WrappedWall.WrappedElement,
-                        ScheduledDate = dt,
+                        ScheduledDate = scheduledDate,
                         Post = post
                     });
                 }

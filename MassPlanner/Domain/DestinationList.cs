@@ -206,13 +206,12 @@ namespace MassPlanner.Domain
         /// </summary>
         public IEnumerable<DestinationListAccountWrapper> GetSelectedAccountsWrapper()
         {
-            foreach (DestinationListAccountWrapper d in WrappedAccounts)
+            foreach (DestinationListAccountWrapper wrapper in WrappedAccounts)
             {
-                d.TempDestinationListRef = this;
+                wrapper.TempDestinationListRef = this;
 
             }
-            var result = WrappedAccounts.Where(x => x.IsSelected).Select(x => x);
-            return result;
+            return WrappedAccounts.Where(x => x.IsSelected);
         }
 
 

@@ -218,10 +218,10 @@ namespace MassPlanner.Domain
         /// Same reconciliation as SynchronizeGroups, applied to WrappedPages and
         /// NumberOfSelectedPages.
         /// </summary>
-        public void SynchronizePages(IList<Page> groupList)
+        public void SynchronizePages(IList<Page> pageList)
         {
             var compare = new DestinationWrapperEqualityComparer<Page>();
-            var currentList = groupList.Select(x => new DestinationWrapper<Page>(x, this)).ToList();
+            var currentList = pageList.Select(x => new DestinationWrapper<Page>(x, this)).ToList();
             LocalServices.SynchronizeLists(currentList, WrappedPages, compare, x =>
             {
                 if (x.IsSelected) x.IsSelected = false;

@@ -109,15 +109,15 @@ namespace MassPlanner.Domain
             {
                 return CampaignServices.GetBitmapImage(fullPath) ;
             }
-            var msg = Cache[fullPath] as BitmapImage;
-            if (msg == null)
+            var bitmap = Cache[fullPath] as BitmapImage;
+            if (bitmap == null)
             {
-                msg = CampaignServices.GetBitmapImage(fullPath);
+                bitmap = CampaignServices.GetBitmapImage(fullPath);
                 // Expiry is absolute, ten minutes after the service's local time; ObjectCache.Add
                 // leaves an existing entry in place if another call stored one first.
-                Cache.Add(fullPath, msg, new DateTimeOffset(CampaignServices.LocalDateTime.AddMinutes(10)));
+                Cache.Add(fullPath, bitmap, new DateTimeOffset(CampaignServices.LocalDateTime.AddMinutes(10)));
             }
-            return msg;
+            return bitmap;
         }
 
         /// <summary>
@@ -174,10 +174,10 @@ namespace MassPlanner.Domain
 
         private void BuildThumbnail(ImageRessource image)
         {
-            var uuid = rnd.Next(1000); //this helps clearing the wpf image default cache every few minutes
+            var thumbNumber = rnd.Next(1000); //this helps clearing the wpf image default cache every few minutes
             // e.g. a stored name a.jpg with number 417 gives the thumbnail a.jpg.417.thumb in the
             // same folder.
-            var thumb = image.UniqueName + "." + uuid + ".thumb";
+            var thumb = image.UniqueName + "." + thumbNumber + ".thumb";
             image.ThumbName = thumb;
             CampaignServices.SaveThumbnail(GetFullImagePath(image.UniqueName),
                 GetFullImagePath(thumb));
@@ -279,13 +279,13 @@ namespace MassPlanner.Domain
         /// <summary>
         /// Factory method so we have a single place for new file creation
         /// </summary>
-        /// <param name="fullExternalmagePath"></param>
+        /// <param name="fullExternalImagePath"></param>
         /// <returns></returns>
-        public static ImageRessource NewImageResource(string fullExternalmagePath)
+        public static ImageRessource NewImageResource(string fullExternalImagePath)
         {
             // CampaignServices decides validity before any name is built.
-            if (!CampaignServices.IsValidImage(fullExternalmagePath)) return null;
-            var externalFileInfo = new FileInfo(fullExternalmagePath);
+            if (!CampaignServices.IsValidImage(fullExternalImagePath)) return null;
+            var externalFileInfo = new FileInfo(fullExternalImagePath);
             var externalName = externalFileInfo.Name;
             var image = new ImageRessource();
 

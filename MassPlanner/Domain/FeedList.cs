@@ -192,8 +192,7 @@ namespace MassPlanner.Domain
         {
             // Exact, case-sensitive match on FeedURL. Returns true when no feed has this URL,
             // including when the list is empty; feeds marked IsDeleted still count.
-            var feedExists = Feeds.All(x => x.FeedURL != url);
-            return feedExists;
+            return Feeds.All(x => x.FeedURL != url);
         }
 
         public void AddFeed()

@@ -110,11 +110,11 @@ namespace MassPlanner.Domain
                 if (text == null) return;
                 int postTwitterLimit = 140; //TWEET LENGHT
                 int postPinterestLimit = 500;
-                int textLenght = text.Length;
+                int textLength = text.Length;
                 if (hasImage)
                 {
                     postTwitterLimit -= 23; //If post has image, twitter uses 23 chars to upload a pics
-                    postPinterestLimit -= textLenght;
+                    postPinterestLimit -= textLength;
                 }
                 else
                 {
@@ -124,7 +124,7 @@ namespace MassPlanner.Domain
                 {
                     postTwitterLimit -= 10; //If url detected, twitter takes only 10 chars
                 }
-                postTwitterLimit -= textLenght;
+                postTwitterLimit -= textLength;
                 TwCounter = postTwitterLimit;
                 PiCounter = postPinterestLimit;
 
@@ -428,21 +428,20 @@ namespace MassPlanner.Domain
         /// </summary>
         public bool IsValid()
         {
-            bool isSucces = true;
             if (this.PostType == PostType.ImageText)
             {
                 if (string.IsNullOrWhiteSpace(Text) && CurrentImageIndex == -1) return false;
             }
-            return isSucces;
+            return true;
         }
         /// <summary>
         /// Registers the external file with the registry and stores the returned name. When the
         /// registry returns null, nothing is added and null is returned. Counters are refreshed
         /// because an image changes the limits.
         /// </summary>
-        public ImageRessource AddImage(string fullExternalmagePath)
+        public ImageRessource AddImage(string fullExternalImagePath)
         {
-            string imageName = ResourcesRegistry.RegisterImage(fullExternalmagePath);
+            string imageName = ResourcesRegistry.RegisterImage(fullExternalImagePath);
             if (imageName == null) return null;
             ImageResources.Add(imageName);
             RefreshTextCounters();

@@ -38,9 +38,9 @@ namespace MassPlanner.Domain
                     {
                         // The active post stays in its list; only the clone is returned and
                         // recorded.
-                        var hisPost = post.GetEditActivePostClone();
-                        historyPosts.Insert(0, hisPost);
-                        return hisPost;
+                        var historyPost = post.GetEditActivePostClone();
+                        historyPosts.Insert(0, historyPost);
+                        return historyPost;
                     }
                 }
             }

@@ -204,11 +204,11 @@ namespace MassPlanner.Domain
         /// </summary>
         public bool ShouldPublish(DateTime dateTime)
         {
-            var valAsDate = dateTime.Date;
+            var day = dateTime.Date;
 
             ClearOldValue();
 
-            if (PublishedDays.Contains(valAsDate))
+            if (PublishedDays.Contains(day))
                 return false;
             if (dateTime < StartDate)
                 return false;
@@ -216,15 +216,15 @@ namespace MassPlanner.Domain
             // are ever set.
             if (IsRepeat)
             {
-                return ShouldPublishForIsRepeat(dateTime, valAsDate);
+                return ShouldPublishForIsRepeat(dateTime, day);
             }
 
             if (IsRepeatEveryXDays)
             {
-                return ShouldPublishForIsRepeatEveryXDays(dateTime, valAsDate);
+                return ShouldPublishForIsRepeatEveryXDays(dateTime, day);
             }
 
-            return ShouldPublishForSetDate(dateTime, valAsDate);
+            return ShouldPublishForSetDate(dateTime, day);
         }
 
         /// <summary>
@@ -245,9 +245,9 @@ namespace MassPlanner.Domain
         {
             // Builds today's date at the start's time of day. The day passes from that time until
             // 90 minutes after it.
-            var stardDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, StartDate.Hour,
+            var startDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, StartDate.Hour,
                 StartDate.Minute, StartDate.Second);
-            if (IsValidRepeatDate(date) && dateTime >= stardDateTime && (dateTime - stardDateTime).TotalMinutes < 90)
+            if (IsValidRepeatDate(date) && dateTime >= startDateTime && (dateTime - startDateTime).TotalMinutes < 90)
             {
                 AddPublishedDate(date);
                 return true;
@@ -272,9 +272,9 @@ namespace MassPlanner.Domain
         {
             // Same time-of-day construction as the every-N-days mode, with the weekday flag
             // standing in for the interval test.
-            var starDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, StartDate.Hour,
+            var startDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, StartDate.Hour,
                 StartDate.Minute, StartDate.Second);
-            if (IsValidDayOfTheWeek(dateTime) && dateTime >= starDateTime && (dateTime - starDateTime).TotalMinutes < 90)
+            if (IsValidDayOfTheWeek(dateTime) && dateTime >= startDateTime && (dateTime - startDateTime).TotalMinutes < 90)
             {
                 AddPublishedDate(date);
                 return true;
@@ -285,9 +285,7 @@ namespace MassPlanner.Domain
 
         private bool IsValidDayOfTheWeek(DateTime dateTime)
         {
-            DayOfWeek dayOfWeek = dateTime.DayOfWeek;
-            var valid= WeekDaysToPost[(int) dayOfWeek];
-            return valid;
+            return WeekDaysToPost[(int) dateTime.DayOfWeek];
         }
 
         /// <summary>

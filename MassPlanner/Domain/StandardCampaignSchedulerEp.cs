@@ -448,7 +448,7 @@ namespace MassPlanner.Domain
 
         /// <summary>
         /// Spreads noPostsPerDay slots evenly over the window and skews each one randomly. For
-        /// 09:00–17:00 with 4 posts: minMin=540, window 480, slot 120, and Next(3,60) adds 3–59
+        /// 09:00–17:00 with 4 posts: startMinutes=540, window 480, slot 120, and Next(3,60) adds 3–59
         /// minutes, so slot 1 lands between 11:03 and 11:59. Equal limits mean the full 1440
         /// minutes. A start after the end means an overnight window: 22:00–02:00 gives
         /// 1440-1320+120=240.
@@ -459,43 +459,42 @@ namespace MassPlanner.Domain
 
             history.ClearDayHistory(GetCampaignDate);
 
-            int minMin = Hour1Limit.Hour * 60 + Hour1Limit.Minute;
-            int intTotalMinutes = 24*60;
+            int startMinutes = Hour1Limit.Hour * 60 + Hour1Limit.Minute;
+            int totalMinutes = 24*60;
             if (Hour1Limit!=Hour2Limit)
             {
                 if (Hour1Limit<Hour2Limit)
                 {
-                    intTotalMinutes = Hour2Limit.Hour*60 + Hour2Limit.Minute-Hour1Limit.Hour*60-Hour1Limit.Minute;
+                    totalMinutes = Hour2Limit.Hour*60 + Hour2Limit.Minute-Hour1Limit.Hour*60-Hour1Limit.Minute;
                 }
                 else
                 {
-                    intTotalMinutes = (24 * 60)-Hour1Limit.Hour*60-Hour1Limit.Minute +
+                    totalMinutes = (24 * 60)-Hour1Limit.Hour*60-Hour1Limit.Minute +
                                       Hour2Limit.Hour*60+Hour2Limit.Minute;
                 }
             }
            
            
-            int intMinutedPerSlot = intTotalMinutes/noPostsPerDay;
+            int minutesPerSlot = totalMinutes/noPostsPerDay;
             // With more posts than minutes, the slot is forced to 1 minute. A half-slot of 3 or
             // less uses Next(3,5), a skew of 3 or 4 minutes that can exceed the slot, so timers
             // may share a minute or fall out of order.
-            if (intMinutedPerSlot < 1)
+            if (minutesPerSlot < 1)
             {
-                intMinutedPerSlot = 1;
+                minutesPerSlot = 1;
             }
-            var rr = new Random();
+            var random = new Random();
 
             for (var i = 0; i < noPostsPerDay; i++)
             {
                 // generic timmer
-                int minutes = minMin + i * intMinutedPerSlot;
+                int minutes = startMinutes + i * minutesPerSlot;
                 // skew
-                minutes += rr.Next(3, intMinutedPerSlot/2 > 3 ? intMinutedPerSlot/2 : 5);
+                minutes += random.Next(3, minutesPerSlot/2 > 3 ? minutesPerSlot/2 : 5);
                 // The modulo wraps past midnight: 1510 minutes becomes 70, which is 01:10. Only
                 // hour and minute are kept, on the 2000-01-01 reference date.
-                var pub = TimeSpan.FromMinutes(minutes%(24*60));
-                var correctRefTime = new DateTime(2000, 1, 1, pub.Hours, pub.Minutes, 0);
-                timers.Add(new Timer { Start = correctRefTime});
+                var slotTime = TimeSpan.FromMinutes(minutes%(24*60));
+                timers.Add(new Timer { Start = new DateTime(2000, 1, 1, slotTime.Hours, slotTime.Minutes, 0)});
 
             }
         }

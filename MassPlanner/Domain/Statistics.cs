@@ -101,19 +101,19 @@ namespace MassPlanner.Domain
         public AverageSelectionResults BuildAverages(DateTime statsSelectionStart, DateTime statsSelectionEnd)
         {
             var results = new AverageSelectionResults();
-            var stat = statsSelectionStart;
+            var day = statsSelectionStart;
             var sum = 0;
             var count = 0;
             var min = int.MaxValue;
             var max = 0;
-            while (stat <= statsSelectionEnd)
+            while (day <= statsSelectionEnd)
             {
-                var cnt = GetStats(stat);
-                sum += cnt;
+                var postsOnDay = GetStats(day);
+                sum += postsOnDay;
                 count++;
-                if (cnt < min) min = cnt;
-                if (cnt > max) max = cnt;
-                stat = stat.AddDays(1);
+                if (postsOnDay < min) min = postsOnDay;
+                if (postsOnDay > max) max = postsOnDay;
+                day = day.AddDays(1);
             }
             // Guards the division, and keeps the int.MaxValue seed out of MinPostPerDay when no
             // day was visited.
@@ -211,14 +211,14 @@ namespace MassPlanner.Domain
                 var list = new List<StatisticsItem>();
                 // Stops the walk 15 days past today in UTC, so a distant End does not produce a
                 // long list.
-                var maximumStartDate = DateTime.UtcNow.Date.AddDays(15);
+                var maximumEndDate = DateTime.UtcNow.Date.AddDays(15);
                 // At least one item is always added before the end tests run.
                 while (true)
                 {
                     list.Add(new StatisticsItem { NumberPerDay = GetStats(current), CurrentDate = current });
                     current = current.AddDays(1);
 
-                    if (current > this.End || current > maximumStartDate)
+                    if (current > this.End || current > maximumEndDate)
                         break;
                 }
 
@@ -252,11 +252,9 @@ namespace MassPlanner.Domain
                 // With no data the range runs one year either side of now, with the time of day
                 // included.
                 if (PostsPerDay.Count == 0) return DateTime.Now.AddYears(-1);
-                var start = GetActualStart();
                 // Pads thirty days before the first recorded day; End pads thirty days after the
                 // last.
-                start = start.AddDays(-30);
-                return start;
+                return GetActualStart().AddDays(-30);
             }
         }
 
@@ -265,9 +263,7 @@ namespace MassPlanner.Domain
             get
             {
                 if (PostsPerDay.Count == 0) return DateTime.Now.AddYears(1);
-                var start = GetActualEnd();
-                start = start.AddDays(30);
-                return start;
+                return GetActualEnd().AddDays(30);
             }
         }
 

@@ -213,9 +213,7 @@ namespace MassPlanner.Domain
                 }
                 else
                 {
-                    bool between1 = now >= p1;
-                    bool between2 = now <= p2;
-                    return between1 || between2;
+                    return now >= p1 || now <= p2;
                 }
             }
 

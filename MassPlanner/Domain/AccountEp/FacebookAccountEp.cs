@@ -52,9 +52,7 @@ namespace MassPlanner.Domain.AccountEp
                 {
                     toValidate = texts[i].Replace(".", "").Replace(",", "").Replace(" ", "").Replace(((char)160).ToString(), "");
 
-                    bool sucessPattherns = int.TryParse(toValidate, NumberStyles.Number, CultureInfo.InvariantCulture, out number);
-
-                    if (sucessPattherns)
+                    if (int.TryParse(toValidate, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
                     {
                         return number;
                     }

@@ -54,10 +54,8 @@ namespace MassPlanner.Domain.AccountEp
                 for (int i = 0; i < texts.Length; i++)
                 {
                     toValidate = texts[i].Replace(".", "").Replace(",", "").Replace(" ", "").Replace(((char)160).ToString(), "");
-                    bool sucessPattherns = int.TryParse(toValidate, System.Globalization.NumberStyles.Number,
-                                                        System.Globalization.CultureInfo.InvariantCulture, out number);
-
-                    if (sucessPattherns)
+                    if (int.TryParse(toValidate, System.Globalization.NumberStyles.Number,
+                                     System.Globalization.CultureInfo.InvariantCulture, out number))
                     {
                         return number;
                     }

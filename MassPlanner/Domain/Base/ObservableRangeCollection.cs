@@ -110,9 +110,9 @@ namespace MassPlanner.Domain.Base
                 {
                     continue;
                 }
-                var pp1 = this.Items[p1];
+                var swap = this.Items[p1];
                 this.Items[p1] = this.Items[p2];
-                this.Items[p2] = pp1;     
+                this.Items[p2] = swap;     
             }
 
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
