@@ -26,7 +26,7 @@ namespace MassPlanner.DTO.Communication
         void JsError(string text);
 
         /// <summary>
-        /// The result (or partial result) of the script call with status.OperationUniqueCode.
+        /// The result (or partial result) of the script call with result.OperationUniqueCode.
         /// </summary>
         [OperationContract]
         void ProcessMessageFromEmbeddedBrowser(ProcessingItemStatus result, int id);

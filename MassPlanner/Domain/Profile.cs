@@ -482,7 +482,7 @@ namespace MassPlanner.Domain
             {
                 if (_resourceRegistry == null)
                 {
-                    _resourceRegistry = new ExternalResourcesRegistry("CampaignImageData");
+                    _resourceRegistry = new ExternalResourcesRegistry(ModelStorageService.CampaignImagesFolder);
                 }
                 return _resourceRegistry;
             }

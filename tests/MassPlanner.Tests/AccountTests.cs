@@ -7,7 +7,7 @@ using Xunit;
 namespace MassPlanner.Tests
 {
     /// <summary>
-    /// Accounts (jobs 3/4): destinations per platform, status changes, synced groups and pages, platform text filters.
+    /// Accounts: destinations per platform, status changes, synced groups and pages, platform text filters.
     /// </summary>
     public class AccountTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace MassPlanner.Tests
 {
     /// <summary>
-    /// Destination lists (job 5): selecting accounts, groups, pages and walls moves the counts and the selected accounts.
+    /// Destination lists: selecting accounts, groups, pages and walls moves the counts and the selected accounts.
     /// </summary>
     public class DestinationListTests : IDisposable
     {

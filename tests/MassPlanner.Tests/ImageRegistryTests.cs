@@ -8,11 +8,11 @@ using Xunit;
 namespace MassPlanner.Tests
 {
     /// <summary>
-    /// Image registry (job 10): an image is copied in with a thumbnail and freed when its last user lets go.
+    /// Image registry: an image is copied in with a thumbnail and freed when its last user lets go.
     /// </summary>
     public class ImageRegistryTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "T1_images_" + Guid.NewGuid().ToString("N"));
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "ImageRegistryTests_" + Guid.NewGuid().ToString("N"));
         private readonly ExternalResourcesRegistry registry;
 
         public ImageRegistryTests()

@@ -8,7 +8,7 @@ using Xunit;
 namespace MassPlanner.Tests
 {
     /// <summary>
-    /// Language setting (job 12): each language the settings offer gives its own texts through Localizations.
+    /// Language setting: each language the settings offer gives its own texts through Localizations.
     /// </summary>
     public class LocalizationTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace MassPlanner.Tests
 {
     /// <summary>
-    /// Dashboard notifications (job 11): a newer one replaces the older, reading them lowers the unread count.
+    /// Dashboard notifications: a newer one replaces the older, reading them lowers the unread count.
     /// </summary>
     public class NotificationTests
     {
@@ -76,7 +76,7 @@ namespace MassPlanner.Tests
     }
 
     /// <summary>
-    /// Dashboard statistics (job 11): posts counted per day, the chart range and the averages.
+    /// Dashboard statistics: posts counted per day, the chart range and the averages.
     /// </summary>
     public class StatisticsTests
     {

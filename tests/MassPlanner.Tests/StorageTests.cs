@@ -9,7 +9,7 @@ using Xunit;
 namespace MassPlanner.Tests
 {
     /// <summary>
-    /// Storage (job 13): the profile and accounts saved under CampaignData and loaded back, with backups.
+    /// Storage: the profile and accounts saved under CampaignData and loaded back, with backups.
     /// </summary>
     public class StorageTests : IDisposable
     {
