@@ -130,7 +130,7 @@ namespace MassPlanner.Service.PostExtractors
                 {
                     // Errors are logged, and the callback below still receives whatever was
                     // collected.
-                    CampaignServices.LogException(ex, "GetFlickerImages");
+                    CampaignServices.LogException(ex, "GetFlickrImages");
                 }
 
                 if (IsCancelled) return;
